@@ -1,9 +1,8 @@
 using System;
-using AvatarCustomAnimation;
+using CustomAvatarAnimation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Audio;
@@ -271,7 +270,7 @@ namespace AvatarOrbitroid
                                 }
 
                                 // combo
-                                if (comboState == eComboState.Collecting)
+                                if (comboState == eComboState.Load)
                                 {
                                     // Only a perfect flock raises the combo. Any hit while
                                     // Collecting still refreshes the 15 second combo timer.

@@ -16,7 +16,7 @@ namespace AvatarOrbitroid
         public void DrawSkud(float aspect_ratio, Matrix view, Matrix projection, GameTime gameTime)
         {
             int i;
-            if (levelPhase == eLevelPhase.Phase1)
+            if (levelPhase == eLevelPhase.Skud)
             { 
                 if (Skud.Active)
                 {

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Audio;
@@ -29,6 +28,25 @@ namespace AvatarOrbitroid
             posBeforeCollide = Vector3.Zero;
             velBeforeCollide = Vector3.Zero;
         }
+    }
+
+    /// <summary>
+    /// Fase del livello. The order matters: phases after Tutorial move the camera distance,
+    /// phases after Attack fade the barrier.
+    /// </summary>
+    public enum eLevelPhase
+    {
+        Initialization,
+        Tutorial,
+        Search,
+        Skud,
+        Attack,
+        Core,
+        Boss,
+        Ending,
+        Inactive,
+        countDown,
+        onGame
     }
 
     /// <summary>

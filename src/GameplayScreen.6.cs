@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using GameStateManagement;
-using GameStateManagement.GameDebugTools;
 using BloomPostprocess;
 using Microsoft.Xna.Framework.GamerServices;
 using CustomAnimation = CustomAvatarAnimation;
@@ -16,43 +14,6 @@ namespace AvatarOrbitroid
     {
         #region Fields
 
-        struct SatelliteData
-        {
-            public eSatelliteType type;
-            public bool toggleSpin;
-            public bool orbitChangeable;
-            public float orbit;
-            public float changedOrbitSpeed;
-            public Vector3 addVel;
-            public BaseModel baseModel;
-            public bool orbitReverseAxes;
-            public TimeSpan timerExplosion;
-            public int energy;
-        }
-        // Combo
-        enum eComboState
-        {
-            None,
-            TransformationIn,
-            Activated,
-            TransformationOut,
-            Ready
-        }
-        // Game states
-        enum eGameState
-        {
-            Play,
-            Pause,
-            Continue,
-            GameOver,
-            NextLevel
-        }
-        // Message
-        public enum eLevelPhase
-        {
-            countDown,
-            onGame
-        }
 
         #endregion
 
@@ -90,6 +51,7 @@ namespace AvatarOrbitroid
 
             // Input - current and tracking - for buttons and hat on either gamepad or keyboard
             currGamePadState = GamePad.GetState((PlayerIndex)player);
+            currKeyboardState = Keyboard.GetState();
             // Continue
             if (GameState == eGameState.Continue)
             {
@@ -143,9 +105,9 @@ namespace AvatarOrbitroid
                 float xLeftLeft = 0;
                 float xLeftRight = 0;
                 if (currGamePadState.IsButtonDown(Buttons.LeftThumbstickLeft))
-                { xLeftLeft = currGamePadState.ThumbSticks.Left.X; }
+                { xLeftLeft = currGamePadState.ThumbSticks.Left.X * -1; }
                 if (currGamePadState.IsButtonDown(Buttons.LeftThumbstickRight))
-                { xLeftRight = currGamePadState.ThumbSticks.Left.X * -1; }
+                { xLeftRight = currGamePadState.ThumbSticks.Left.X; }
                 if (currGamePadState.IsButtonDown(Buttons.LeftThumbstickUp))
                 { yLeftUp = currGamePadState.ThumbSticks.Left.Y; }
                 if (currGamePadState.IsButtonDown(Buttons.LeftThumbstickDown))
@@ -406,6 +368,7 @@ namespace AvatarOrbitroid
                 Camera.OrbitDistance -= 8;
             // Assign prev gamepad states to current
             prevGamePadState = currGamePadState;
+            prevKeyboardState = currKeyboardState;
         }
         /// <summary>
         /// Satellites Setup and Inits;

@@ -845,7 +845,7 @@ namespace AvatarOrbitroid
 					{
 						switch (levelParameters.fallObjectType)
 						{
-							case eFallObjectTypeLevParam.FallZolla:
+							case eFallObjectTypeLevParam.Fall:
 								iType = 1; //force zolla falling
 								break;
 							case eFallObjectTypeLevParam.FallMine:

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using AvatarCustomAnimation;
+using CustomAvatarAnimation;
 #endregion
 
 
@@ -246,26 +246,6 @@ namespace AvatarOrbitroid
         int skudCellSequenceCounter;
         int skudCellSequenceNum;
 
-        /// <summary>
-        /// The first three fields control the bulge; each effect has a base, Unlock and State
-        /// variant matching the Skud, SkudUnlock and SkudState models.
-        /// </summary>
-        class SkudMeshData
-        {
-            //con le prime tre è possibile manipolare il bulge
-            public Vector3 scaleFactor = Vector3.One;
-            public Vector3 scaleFactorUnlock = Vector3.One;
-            public Vector3 scaleFactorState = Vector3.One;
-            public Vector3 radialSpeed = Vector3.Zero;
-            public Vector3 radialSpeedUnlock = Vector3.Zero;
-            public Vector3 radialSpeedState = Vector3.Zero;
-            public Vector3 radialAmt = Vector3.Zero;
-            public Vector3 radialAmtUnlock = Vector3.Zero;
-            public Vector3 radialAmtState = Vector3.Zero;
-            public Vector4 radialTranslate = Vector4.Zero;
-            public Vector4 radialTranslateUnlock = Vector4.Zero;
-            public Vector4 radialTranslateState = Vector4.Zero;
-        }
         SkudMeshData[] skudMeshData;
 
         TimeSpan timerMantleExplosion;
@@ -283,40 +263,12 @@ namespace AvatarOrbitroid
         Vector3 lightPosition = new Vector3(0f, 1500f, 0f);
 
 
-        struct SatelliteData
-        {
-            public Rubbles satellite;
-            public float angle;
-            public float distanceFromPlanetoid;
-            public float Speed;
-            public float rotSpeed;
-            public float Scale;
-            /// <summary>
-            /// Private and never assigned in the shown code, so it always stays at its default.
-            /// </summary>
-            Vector3 target;
-        }
         SatelliteData[] satelliteData;
         
 
-        // struttura con le caratteristiche di rotazione del planetoide
-        struct PlanetoideData
-        {
-            public float torqueXSpeed;
-            public float torqueYSpeed;
-            public Matrix centerOffset;
-        }
         PlanetoideData planetoideData;
 
 
-        struct PlanetoideMeshData
-        {
-            public Matrix matrixOffset;
-            public Vector3 rotSpeedAxis;
-            public Vector3 MovementAxis;
-            public float MovementOffset;
-            public float MovementSpeed;
-        }
         PlanetoideMeshData[] planetoideMeshData;
 
         Rubbles[] planetoideDetriti;
@@ -330,51 +282,6 @@ namespace AvatarOrbitroid
         /// </summary>
         Matrix[] transforms_target, transforms_planetoide;
 
-        class LevelParameters
-        {
-            public int NumLives;
-            public int NumLivesBonus;
-            /// <summary>
-            /// Fields marked NOT USED are kept so the level setup data still lines up with this
-            /// layout.
-            /// </summary>
-            public int LevelWavesMax;				// NOT USED AT THE MOMENT //
-            public int Freq_UfosFlockNum;
-            public int Freq_UfosFlockMin;			// NOT USED AT THE MOMENT //
-            public int Freq_UfosFlockMax;			// NOT USED AT THE MOMENT //
-            public int Freq_UfosFlockAttackRate;
-            public int Freq_normalUfo_Attack;
-            public int Freq_normalUfo_ExclusiveAttack;
-            public int Freq_normalUfo_ExclusiveAttackFreq;		// NOT USED AT THE MOMENT //
-
-            //CORE DETRITI//
-            public int Freq_Detriti_PowerUpEnergy_Min;
-            public int Freq_Detriti_PowerUpEnergy_Max;
-            public int Freq_Detriti_PowerUpLife_Min;
-
-            public int Freq_Detriti_Rate;
-
-            public float CoreDetritiTimer_rangeMin_msec;
-            public float CoreDetritiTimer_rangeMax_msec;
-            public float CoreBonusTimer_rangeMin_msec;
-            public float CoreBonusTimer_rangeMax_msec;
-
-            /// <summary>
-            /// Each timer range's min and max bounds are themselves picked from these ranges, per
-            /// level.
-            /// </summary>
-            public float CoreDetritiTimer_minRange_min;
-            public float CoreDetritiTimer_minRange_max;
-            public float CoreDetritiTimer_maxRange_min;
-            public float CoreDetritiTimer_maxRange_max;
-            public float CoreBonusTimer_minRange_min;
-            public float CoreBonusTimer_minRange_max;
-            public float CoreBonusTimer_maxRange_min;
-            public float CoreBonusTimer_maxRange_max;
-
-            public float Planetoide_rotSpeed;
-
-        }
         LevelParameters levelParameters;
 
         int currentLevel;
@@ -408,12 +315,6 @@ namespace AvatarOrbitroid
         TimeSpan invulnerabilityBlinkTimer;
 
         TimeSpan comboTimer_ms;
-        enum eComboState
-        {
-            none,
-            ready,
-            used
-        }
         eComboState comboState;
         #endregion
 
@@ -426,14 +327,6 @@ namespace AvatarOrbitroid
 
         #region Particle effects
 
-        struct structParticlesManager
-        {
-            public ParticleSystem particles;
-            public Vector3 position;
-            public Vector3 size;
-            public TimeSpan timer_ms;
-            public TimeSpan time_ms;
-        }
         structParticlesManager[] ParticlesManager;
 
         #endregion
@@ -444,26 +337,12 @@ namespace AvatarOrbitroid
         bool drawUserInterface  = false;
 
 
-        enum eGameState
-        {
-            LevelInit,
-            LevelRestart,
-            Play,
-            ShowScore,
-            GameOver
-        }
         /// <summary>
-        /// Every new screen starts in LevelInit, so the first Update runs level setup before play.
+        /// Every new screen starts in StartIntro, so the first Update runs level setup before play.
         /// </summary>
-        eGameState GameState	= eGameState.LevelInit;
+        eGameState GameState	= eGameState.StartIntro;
 
-        enum eGameMode
-        {
-            Normal,
-            Easy,
-            Hard
-        }
-        eGameMode GameMode		= eGameMode.Normal;
+        eGameMode GameMode		= eGameMode.ArcadeMode;
 
         BloomPostprocess.BloomComponent bloom;
         /// <summary>
@@ -499,11 +378,6 @@ namespace AvatarOrbitroid
 
         #region Targets Mirino
 
-        struct Mirino
-        {
-            public Ufos Ufo;
-            public Vector2 position;
-        }
         Mirino mirino;
         #endregion
         
@@ -592,11 +466,6 @@ namespace AvatarOrbitroid
         int numUILives;
         List<Message> listMessage = new List<Message>();
 
-        struct InterfaceFeedback
-        {
-            public bool blink;
-            public TimeSpan blink_timer;
-        }
         /// <summary>
         /// Each HUD counter has its own blink state so notifications for lives, multiplier and
         /// waves blink independently.
