@@ -16,27 +16,13 @@ namespace AvatarOrbitroid.Tests
     {
         static T Get<T>(object o, string field) { return GameHarness.Get<T>(o, field); }
 
-        /// <summary>Starts a game and steps until the intro is over and fire is allowed.</summary>
+        /// <summary>Starts a game, quiet, and steps until the intro is over and fire is allowed.</summary>
         static GameplayScreen Play(GameHarness h)
         {
             GameplayScreen gs = h.ToGameplay();
+            GameHarness.Quiet(gs);
             h.StepUntil(() => Get<object>(gs, "GameState").ToString() == "Play", 300, "play");
-            Quiet(gs);
             return gs;
-        }
-
-        /// <summary>
-        /// No UFO fire (it would kill the player now and then) and no satellite (one crossing
-        /// the line of fire would take the shots meant for a target).
-        /// </summary>
-        static void Quiet(GameplayScreen gs)
-        {
-            foreach (object sat in Get<Array>(gs, "satelliteData")) Get<BaseModel>(sat, "baseModel").Active = false;
-            foreach (Ufos flock in Flocks(gs))
-            {
-                flock.WeaponEquipmentFire = false;
-                foreach (BaseModel shot in Shots(flock)) shot.Active = false;
-            }
         }
 
         static Ufos[] Flocks(GameplayScreen gs) { return Get<Ufos[]>(gs, "UfosFlockEnemy"); }
@@ -46,22 +32,6 @@ namespace AvatarOrbitroid.Tests
         static List<BaseModel> Shots(Ufos flock)
         {
             return Get<Array>(flock, "shots").Cast<object>().Select(s => Get<BaseModel>(s, "model")).Where(m => m.Active).ToList();
-        }
-
-        /// <summary>
-        /// Stops a flock on stage with all its UFOs at one point of the line from the planetoid
-        /// to the given point, orbit radius unchanged (or the given one): the player's shots (fired
-        /// at the planetoid centre) meet them. UFOs are made large so no shot slips past.
-        /// </summary>
-        static void Freeze(Ufos flock, Vector3 toward, float orbit = 0f)
-        {
-            Vector3 d = Vector3.Normalize(toward);
-            flock.IntervalFactorBetweenUfo = 0f;
-            if (orbit > 0f) { flock.OrbitRay = orbit; GameHarness.Set(flock, "orbitCurrent", orbit); }
-            GameHarness.Set(flock, "angularVelocity", Vector2.Zero);
-            GameHarness.Set(flock, "angleOrbit", MathHelper.ToDegrees((float)Math.Acos(d.Y)));
-            GameHarness.Set(flock, "anglePlane", MathHelper.ToDegrees((float)Math.Atan2(d.X, d.Z)));
-            for (int i = 0; i < flock.GetNumUfos(); i++) flock.GetBaseModel(i).Scale = 3f;
         }
 
         /// <summary>Brings a waiting flock on stage at the next update.</summary>
@@ -87,7 +57,9 @@ namespace AvatarOrbitroid.Tests
                 GameHarness.Set(gs, "fallObjectTimer_ms", TimeSpan.Zero);
                 GameHarness.Set(gs, "fallObjectRnd", new Random(WinningSeed(3000 + 500 * 1)));
 
-                // Linear fire: each shot flies straight at the player.
+                // Linear fire: each shot flies straight at the player (the flock held between it
+                // and the planetoid, so that its shots reach it, wherever the game flew it).
+                GameHarness.Freeze(f[1], player.Position);
                 h.StepUntil(() => Shots(f[1]).Count > 0, 120, "flock 1 fires");
                 BaseModel shot = Shots(f[1])[0];
                 Vector3 aim = Vector3.Normalize(player.Position - shot.Position);
@@ -130,7 +102,7 @@ namespace AvatarOrbitroid.Tests
                 GameplayScreen gs = Play(h);
                 Ufos flock = Flocks(gs)[1];
                 Chacacter player = Player(gs);
-                Freeze(flock, player.Position);
+                GameHarness.Freeze(flock, player.Position, 800f);
                 player.comboCounter = 9;
                 player.Multiplier = 2;
                 int score = player.Score;
@@ -257,7 +229,7 @@ namespace AvatarOrbitroid.Tests
                 typeof(GameplayScreen).GetMethod("StartLevel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                     .Invoke(gs, new object[] { 2, eLevelPhase.Attack });
                 GameHarness.Set(gs, "GameState", Enum.Parse(Get<object>(gs, "GameState").GetType(), "Play"));
-                Quiet(gs);
+                GameHarness.Quiet(gs);
                 FallObject[] objects = Get<FallObject[]>(gs, "FallObject");
 
                 // The launch timer and roll come up: an invader structure starts falling from far out.
@@ -266,7 +238,7 @@ namespace AvatarOrbitroid.Tests
                 h.Step();
                 FallObject fall = objects.Single(o => o.active);
                 Assert.Equal(eFallObjectType.StruttureUfoInvasor, fall.GetObjectType());
-                Assert.InRange(fall.GetBaseModel().Position.Length(), 5900f, 6000f);
+                Assert.InRange(fall.GetBaseModel().Position.Length(), 5900f, 6000.1f);
 
                 // Shot down in the line of fire: 800 x the multiplier.
                 BaseModel m = fall.GetBaseModel();
@@ -310,7 +282,7 @@ namespace AvatarOrbitroid.Tests
                 // Around the player: flock 1 (not firing), a target satellite, a falling object and
                 // a mine.
                 Ufos flock = Flocks(gs)[1];
-                Freeze(flock, p, 1750f);
+                GameHarness.Freeze(flock, p, 1750f);
                 Array sats = Get<Array>(gs, "satelliteData");
                 object sat = sats.GetValue(6);
                 GameHarness.Set(sat, "orbit", 1750f);

@@ -12,10 +12,11 @@ using Xunit;
 namespace AvatarOrbitroid.Tests
 {
     /// <summary>
-    /// Runs the real game and steps it frame by frame with a fixed frame time: every game component is updated, as
-    /// Game.Tick does, then the screens are drawn (the particles and the bloom only when asked:
-    /// a software renderer draws them slowly). Keys are pressed through MonoGame's own keyboard
-    /// list.
+    /// Runs the real game and steps it frame by frame with a fixed frame time, as Game.Tick does:
+    /// the framework's events first (FrameworkDispatcher hands the sounds that ended back to
+    /// MonoGame's pool), then every game component is updated, then the screens are drawn (the
+    /// particles and the bloom only when asked: a software renderer draws them slowly). Keys are
+    /// pressed through MonoGame's own keyboard list.
     /// </summary>
     sealed class GameHarness : IDisposable
     {
@@ -76,6 +77,7 @@ namespace AvatarOrbitroid.Tests
                 TimeSpan elapsed = TimeSpan.FromMilliseconds(FrameMs);
                 total += elapsed;
                 GameTime gameTime = new GameTime(total, elapsed);
+                FrameworkDispatcher.Update();
                 foreach (IUpdateable component in Game.Components.OfType<IUpdateable>().OrderBy(c => c.UpdateOrder).ToList())
                     if (component.Enabled) component.Update(gameTime);
                 Game.GraphicsDevice.Clear(Color.Black);
@@ -118,6 +120,40 @@ namespace AvatarOrbitroid.Tests
             Press(Keys.Enter);
             StepUntil(() => Top is GameplayScreen && !Get<bool>(Top, "loadingContent"), 1200, "gameplay loaded");
             return (GameplayScreen)Top;
+        }
+
+        /// <summary>
+        /// Switches off, for a test of something else, what the game's randomness would bring in
+        /// its way: the UFOs' fire and their shots in flight, the satellites, and the flocks,
+        /// whose random circles could cross the player's line of fire: they fly out beyond the
+        /// player's orbit and the giga bomb's reach.
+        /// </summary>
+        public static void Quiet(GameplayScreen gs)
+        {
+            foreach (object sat in Get<Array>(gs, "satelliteData")) Get<BaseModel>(sat, "baseModel").Active = false;
+            foreach (Ufos flock in Get<Ufos[]>(gs, "UfosFlockEnemy"))
+            {
+                flock.WeaponEquipmentFire = false;
+                foreach (object shot in Get<Array>(flock, "shots")) Get<BaseModel>(shot, "model").Active = false;
+                flock.OrbitRay = 5000f;
+                Set(flock, "orbitCurrent", 5000f);
+            }
+        }
+
+        /// <summary>
+        /// Stops a flock on stage with all its UFOs at one point of the line from the planetoid
+        /// to the given point, on the given orbit (or its own): the player's shots (fired at the
+        /// planetoid centre) meet them. UFOs are made large so no shot slips past.
+        /// </summary>
+        public static void Freeze(Ufos flock, Vector3 toward, float orbit = 0f)
+        {
+            Vector3 d = Vector3.Normalize(toward);
+            flock.IntervalFactorBetweenUfo = 0f;
+            if (orbit > 0f) { flock.OrbitRay = orbit; Set(flock, "orbitCurrent", orbit); }
+            Set(flock, "angularVelocity", Vector2.Zero);
+            Set(flock, "angleOrbit", MathHelper.ToDegrees((float)Math.Acos(d.Y)));
+            Set(flock, "anglePlane", MathHelper.ToDegrees((float)Math.Atan2(d.X, d.Z)));
+            for (int i = 0; i < flock.GetNumUfos(); i++) flock.GetBaseModel(i).Scale = 3f;
         }
 
         public static T Get<T>(object target, string field)

@@ -36,15 +36,15 @@ namespace AvatarOrbitroid.Tests
         }
 
         /// <summary>
-        /// Starts a game and skips the intro: in play at once, the player's way in over, its
-        /// shots free of the UFOs' fire (which would kill it now and then).
+        /// Starts a game and skips the intro: in play at once, the player's way in over, free of
+        /// the UFOs (whose fire would kill it now and then).
         /// </summary>
         static GameplayScreen Play(GameHarness h)
         {
             GameplayScreen gs = h.ToGameplay();
             SetEnum(gs, "GameState", "Play");
             Get<Chacacter>(gs, "Player").InvulnerabilityMilliseconds = 0;
-            foreach (Ufos flock in Get<Ufos[]>(gs, "UfosFlockEnemy")) flock.WeaponEquipmentFire = false;
+            GameHarness.Quiet(gs);
             h.StepUntil(() => !Get<bool>(gs, "PlayerIncomingSequenceActive"), 30, "player in play");
             return gs;
         }

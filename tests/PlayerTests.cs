@@ -32,11 +32,12 @@ namespace AvatarOrbitroid.Tests
             return GameHarness.Get<object>(target, field).ToString();
         }
 
-        /// <summary>A started level in play (the 3 s intro skipped), and its player.</summary>
+        /// <summary>A started level in play (the 3 s intro skipped, no UFO in the way), and its player.</summary>
         static Chacacter Play(GameHarness h, out GameplayScreen gs)
         {
             gs = h.ToGameplay();
             SetEnum(gs, "GameState", "Play");
+            GameHarness.Quiet(gs);
             return GameHarness.Get<Chacacter>(gs, "Player");
         }
 
