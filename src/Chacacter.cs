@@ -54,8 +54,9 @@ internal class Chacacter : BaseModel
     const int maxTwoDigits = 99;
 
     /// <summary>
-    /// Speed of a shot in units per millisecond: 83 units per 60 Hz frame, less than the size of
-    /// the smallest target, so a shot can not jump over one between two collision tests.
+    /// Speed of a shot in units per millisecond: 83 units per 60 Hz frame, less than the length
+    /// of a shot (the shot models are 84 long at the scales they are fired), so a shot can not
+    /// jump over a target between two collision tests.
     /// </summary>
     const float shotVelocity = 5.0f;
 

@@ -160,7 +160,6 @@ namespace AvatarOrbitroid.Tests
                 // throws a bomb-charge bonus, and its blast is no threat to the shooter.
                 int b = Array.FindIndex(mines, m => m.mine.Active);
                 mines[b].mine.Position = player.Position * (1200f / 1900f);
-                mines[b].mine.Scale = 3f;
                 int score = player.Score;
                 h.Hold(Keys.Q);
                 h.StepUntil(() => !mines[b].mine.Active, 120, "mine shot down");

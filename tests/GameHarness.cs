@@ -143,7 +143,7 @@ namespace AvatarOrbitroid.Tests
         /// <summary>
         /// Stops a flock on stage with all its UFOs at one point of the line from the planetoid
         /// to the given point, on the given orbit (or its own): the player's shots (fired at the
-        /// planetoid centre) meet them. UFOs are made large so no shot slips past.
+        /// planetoid centre) meet them.
         /// </summary>
         public static void Freeze(Ufos flock, Vector3 toward, float orbit = 0f)
         {
@@ -153,7 +153,6 @@ namespace AvatarOrbitroid.Tests
             Set(flock, "angularVelocity", Vector2.Zero);
             Set(flock, "angleOrbit", MathHelper.ToDegrees((float)Math.Acos(d.Y)));
             Set(flock, "anglePlane", MathHelper.ToDegrees((float)Math.Atan2(d.X, d.Z)));
-            for (int i = 0; i < flock.GetNumUfos(); i++) flock.GetBaseModel(i).Scale = 3f;
         }
 
         public static T Get<T>(object target, string field)

@@ -152,7 +152,7 @@ namespace AvatarOrbitroid.Tests
             {
                 var content = Content(h);
                 var balls = new BaseModel(h.Game, content, "Jetboy_huge_balls", null, null, null);
-                var shot = new BaseModel(h.Game, content, "Shot_01", null, null, null);
+                var shot = new BaseModel(h.Game, content, "Shot_01", null, null, null) { Scale = 0.2f }; // as fired
                 var collisions = new Collisions();
 
                 shot.Position = balls.GetBoundingSphere(2).Center;

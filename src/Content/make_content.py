@@ -59,9 +59,11 @@ MODELS = {
     "Jetboy_huge_jet": one("Jetboy_huge_jet", "octa", (20, 20, 60)),
     "Jetboy_collision_alert": one("Jetboy_collision_alert", "ring", (50, 4)),
     "Jetboy_bomb": one("Jetboy_bomb", "sphere", 100),
-    "Shot_01": one("Shot_01", "octa", (5, 5, 10)),
-    "Shot_02": one("Shot_02", "octa", (7, 7, 10)),
-    "Shot_03": one("Shot_03", "octa", (10, 10, 10)),
+    # The player's shots are bolts 84 long at the scales the game fires them (0.2, 0.25, 1): longer
+    # than the 83 units a shot flies in a 60 Hz frame, so none jumps over a target (Chacacter.cs).
+    "Shot_01": one("Shot_01", "octa", (5, 5, 210)),
+    "Shot_02": one("Shot_02", "octa", (7, 7, 168)),
+    "Shot_03": one("Shot_03", "octa", (10, 10, 42)),
     "Jumpgate": one("Jumpgate", "ring", (400, 30)),
     "Jumpgate_Light": one("Jumpgate_Light", "sphere", 380),
     "Mirino_a": one("Mirino_a", "ring", (40, 3)),
