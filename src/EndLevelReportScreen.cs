@@ -86,6 +86,8 @@ namespace AvatarOrbitroid
                 ScreenManager.music.paused = false;
                 ScreenManager.music.cue.Resume();
             }
+
+            Dispose(true);
         }
 
         /// <summary>

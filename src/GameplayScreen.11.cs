@@ -334,9 +334,9 @@ namespace AvatarOrbitroid
                 // collision.
                 if (boss[index].GetBaseModelPart(boss_model_part).CollisionType == CollisionType.BoundingSphere)
                 {
-                    // The test inside does not depend on the mesh index, so a bomb overlapping the
-                    // part applies the hit and the score once per mesh of the part in the same
-                    // call.
+                    // The test inside does not depend on the mesh index, so the loop ends after
+                    // the first hit: a bomb overlapping the part applies the hit and the score
+                    // once per call, however many meshes the part has.
                     for (int mesh = 0; mesh < boss[index].GetBaseModelPart(boss_model_part).GetModel().Meshes.Count; mesh++)
                     {
                         if (Collision.Check_BS_BS(boss[index].GetBaseModelPart(boss_model_part), JetboyBomb))
@@ -364,6 +364,7 @@ namespace AvatarOrbitroid
                                 msg = new Message(graphicsDevice, num.ToString(), 2000.0, fontSmall, new Vector2(0f, 0f), boss[index].GetBaseModelPart(boss_model_part).RotationMatrix * Matrix.CreateTranslation(position));
                                 listMessage.Add(msg);
                             }
+                            break;
                         }
                     }
                 }
@@ -374,9 +375,10 @@ namespace AvatarOrbitroid
         {
             // Only meshes that are still active and flagged destructible are considered, and the
             // last two characters of each name are read as a number. The minimum starts at mesh
-            // count + 1, so the first name ending in two digits below that wins and is returned at
-            // once; later meshes are never compared. For example, with 40 meshes a name ending
-            // "07" is returned, while one ending "99" is skipped.
+            // count + 1, and the mesh with the lowest number below that is returned. For example,
+            // with 40 meshes a name ending "07" beats one ending "12", while one ending "99" is
+            // skipped.
+            int minIndex = -1;
             if (planetoideData.zolleToKill > 0)
             {
                 Int32 minValue = Planetoide.GetModel().Meshes.Count + 1;
@@ -393,15 +395,15 @@ namespace AvatarOrbitroid
                             if (scannedVal < minValue)
                             {
                                 minValue = scannedVal;
-                                return i;
+                                minIndex = i;
                             }
                         }
                     }
                 }
             }
-            // Also returned when nothing is left to destroy or when no name qualifies. Callers
-            // must handle -1.
-            return -1;
+            // -1 when nothing is left to destroy or when no name qualifies. Callers must handle
+            // -1.
+            return minIndex;
         }
 
         private int GetPlanetoideZolleToKill()

@@ -961,7 +961,7 @@ namespace AvatarOrbitroid
 
             // Loading ends once step 78 has run. The progress display counts against 77, so it
             // already shows 100% one call earlier.
-            if (loadingContentStep >= 78)
+            if (loadingContentStep > 78)
                 loadingContent = false;
         }
 

@@ -195,6 +195,8 @@ namespace AvatarOrbitroid
                             // comes later in the list.
                             UfosFlockEnemy[ 9 ].Start( 0, 6000, 5000, int.MaxValue, new Vector2( 0.06f, 0.005f ), 1.0f, 0.35f );
                             //
+                            UfosFlockEnemy[ 5 ].Start( 70000, 5000, 3000, int.MaxValue, new Vector2( 0.07f, 0.01f ), 1.0f, 0.35f );
+                            //
                             UfosFlockEnemy[ 6 ].Start( 80000, 5000, 8000, int.MaxValue, new Vector2( 0.06f, 0.008f ), 1.0f, 0.35f );
                             //
                             UfosFlockEnemy[ 7 ].Start( 9000, 16000, 15000, int.MaxValue, new Vector2( 0.03f, 0.005f ), 1.0f, 0.25f );

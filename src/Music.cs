@@ -78,6 +78,8 @@ namespace AvatarOrbitroid
 
             musicToPlayAsynchronous = false;
             nameMusicToPlayAsynchronous = null;
+            // A fade left running (the old cue ended by itself) would fade out the new music.
+            fadeOutState = 0;
 
             // Resets the category volume so a finished fade does not leave the new music silent.
             volume = 1.0f;
@@ -95,6 +97,7 @@ namespace AvatarOrbitroid
         {
             paused = false;
             fadeOutState = 0;
+            musicToPlayAsynchronous = false;
             if (cue != null)
             {
                 cue.Stop(AudioStopOptions.Immediate);
@@ -107,18 +110,11 @@ namespace AvatarOrbitroid
         public void FadeOutAndStop(float time, float step)
         {
             fadeOutStep = step;
-            float tmp = 1.0f;
-
-            while (tmp > 0.0f)
-            {
-                soundCategory.SetVolume(tmp);
-                tmp -= time * fadeOutStep;
-            }
-
-            soundCategory.SetVolume(0.0f);
-            soundCategory.Stop(AudioStopOptions.Immediate);
-            // Restored so later music in the category is audible.
-            soundCategory.SetVolume(1.0f);
+            // The volume falls by time * step in each Update, frame by frame, so the fade is
+            // heard; at zero Update stops the category and restores its volume. The first step
+            // is taken now.
+            fadeOutState = 1;
+            Update(time);
         }
 
         /// <summary>
@@ -187,7 +183,7 @@ namespace AvatarOrbitroid
                     }
                     break;
                 case 2:
-                    if (cue.IsPlaying == true)
+                    if (cue != null && cue.IsPlaying == true)
                     {
                         cue.Stop(AudioStopOptions.Immediate);
                     }

@@ -312,6 +312,22 @@ namespace AvatarOrbitroid.Tests
                 h.Step(20);
                 Assert.Equal(ePlayerState.Play, player.State);
 
+                // A boss whose part 2 has many meshes (the planetoid's plates) takes one hit for
+                // one contact.
+                var boss = new Boss(h.Game, h.Game.Content, h.Game.GraphicsDevice, new[] { null, null, "Planetoide" }, new[] { 0, 0, 100000 }, null, null);
+                boss.Start();
+                boss.GetBaseModelPart(2).Position = Get<BaseModel>(gs, "JetboyBomb").Position;
+                boss.GetBaseModelPart(2).Update();
+                Get<Boss[]>(gs, "boss")[0] = boss;
+                var levelParameters = Get<GameplayScreen.LevelParameters>(gs, "levelParameters");
+                levelParameters.bossIndex = 0;
+                GameHarness.Set(gs, "levelParameters", levelParameters);
+                typeof(GameplayScreen).GetMethod("JetboyBombCheckCollisionAndDestroy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                                      .Invoke(gs, null);
+                Assert.Equal(100000 - player.FireHitPower * 50, Get<int[]>(boss, "partEnergy")[2]);
+                levelParameters.bossIndex = -1;
+                GameHarness.Set(gs, "levelParameters", levelParameters);
+
                 // With no bomb left B plays the "unavailable" cue instead.
                 h.StepUntil(() => !Get<BaseModel>(gs, "JetboyBomb").Active, 300, "bomb over");
                 player.Bomb = 0;

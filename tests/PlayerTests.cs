@@ -112,6 +112,15 @@ namespace AvatarOrbitroid.Tests
                 // The broken plate flies off, away from the planet.
                 Assert.Equal(4f, planetoide.Meshes[target].Velocity.Length(), 3);
                 Assert.True(Vector3.Dot(planetoide.Meshes[target].Velocity, planetoide.GetBoundingSphere(target).Center) > 0);
+
+                // The next target is the plate with the lowest number, wherever it stands.
+                int next = planet("meshIndexTarget");
+                int last = Enumerable.Range(0, meshData.Length).Last(i => planetoide.GetMeshActive(i) && GameHarness.Get<bool>(meshData.GetValue(i), "ZollaDestructible"));
+                string name = planetoide.Meshes[next].Name;
+                planetoide.Meshes[next].Name = planetoide.Meshes[last].Name;
+                planetoide.Meshes[last].Name = name;
+                Assert.Equal(last, typeof(GameplayScreen).GetMethod("GetPlanetoideMeshNameMin", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                                                         .Invoke(gs, null));
             }
         }
 

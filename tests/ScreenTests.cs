@@ -317,7 +317,27 @@ namespace AvatarOrbitroid.Tests
                 Assert.False(music.Stopped());
                 h.StepUntil(() => music.Stopped(), 60, "faded out");
 
-                Assert.True(new Music(h.Screens.AudioObjects).Stopped());
+                // FadeOutAndStop fades frame by frame too, before it stops.
+                music.Play("Music_Orbitroid_01");
+                music.FadeOutAndStop((float)GameHarness.FrameMs, 0.001f);
+                h.Step(30);
+                Assert.True(music.cue.IsPlaying);
+                h.StepUntil(() => music.Stopped(), 60, "faded out and stopped");
+
+                // A queued track that starts because the old one ended by itself is not faded out.
+                music.Play("Music_Orbitroid_01");
+                music.StartFadeOutAndPlay(0.001f, "Music_Orbitroid_02");
+                music.cue.Stop(AudioStopOptions.Immediate);
+                h.Step(90);
+                Assert.Equal("Music_Orbitroid_02", music.cue.Name);
+                Assert.True(music.cue.IsPlaying);
+
+                // A fade out with no music played yet ends quietly.
+                Music fresh = new Music(h.Screens.AudioObjects);
+                Assert.True(fresh.Stopped());
+                fresh.StartFadeOut(0.001f);
+                for (int i = 0; i < 70; i++)
+                    fresh.Update((float)GameHarness.FrameMs);
             }
         }
     }

@@ -36,7 +36,7 @@ namespace AvatarOrbitroid.Tests
             using (var h = new GameHarness())
             {
                 var gs = h.ToGameplay();
-                Assert.Equal(78, GameHarness.Get<int>(gs, "loadingContentStep"));
+                Assert.Equal(79, GameHarness.Get<int>(gs, "loadingContentStep"));
 
                 var player = GameHarness.Get<Chacacter>(gs, "Player");
                 Assert.Equal(new[] { "Jetboy", "Jetboy_huge" },
