@@ -110,9 +110,9 @@ namespace AvatarOrbitroid
         public void FadeOutAndStop(float time, float step)
         {
             fadeOutStep = step;
-            // The volume falls by time * step in each Update, frame by frame, so the fade is
-            // heard; at zero Update stops the category and restores its volume. The first step
-            // is taken now.
+            // The volume falls by the frame's time * step in each Update, so the fade is heard;
+            // at zero Update stops the category and restores its volume. The first step, of the
+            // given time, is taken now.
             fadeOutState = 1;
             Update(time);
         }
