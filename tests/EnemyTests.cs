@@ -9,7 +9,7 @@ using Xunit;
 namespace AvatarOrbitroid.Tests
 {
     /// <summary>
-    /// Issue 6 (jobs 5, 6, 7): UFO flocks as LevelSetup plans them, their fire and mines, bonuses
+    /// UFO flocks as LevelSetup plans them, their fire and mines, bonuses
     /// and the combo, falling objects and the giga bomb, through a started GameplayScreen.
     /// </summary>
     public class EnemyTests
@@ -84,7 +84,7 @@ namespace AvatarOrbitroid.Tests
             }
         }
 
-        /// <summary>A seed whose first roll launches a falling object (GS.7 UpdateFallObjects).</summary>
+        /// <summary>A seed whose first roll launches a falling object (UpdateFallObjects).</summary>
         static int WinningSeed(int rndFactor)
         {
             int seed = 0;

@@ -11,7 +11,7 @@ using Xunit;
 namespace AvatarOrbitroid.Tests
 {
     /// <summary>
-    /// Issue 7 (jobs 3, 8, 9): each level's setup, the level flow from the waves to the next level
+    /// Each level's setup, the level flow from the waves to the next level
     /// or the credits, and the continue and game over, through a started GameplayScreen. Long
     /// waits (mantle fade, pauses, the player's dive) are cut short by setting their state.
     /// </summary>
