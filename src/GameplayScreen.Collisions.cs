@@ -125,7 +125,7 @@ namespace AvatarOrbitroid
                                     // setup a particle system to represent the spark
                                     if (fire_shot_collide != null)
                                     {
-                                        ParticlesManagerStart(eParticlesManager.PlayerFireFeedback, fire_shot_collide.Position, fire_shot_collide.RotationMatrix, particlesSkudFeedback, collisionAlertBlinkInterval, 100 );
+                                        ParticlesManagerStart(eParticlesManager.PlayerFireFeedback, fire_shot_collide.Position, fire_shot_collide.RotationMatrix, particlesSkudFeedback, 350, 100 );
 
                                         // bonus every 10 hit
                                         skudHitCounter++;
@@ -146,7 +146,7 @@ namespace AvatarOrbitroid
                                                     // the planetoid and moves away from it.
                                                     bonusSkud[k].Start(fire_shot_collide.Position + Vector3.Normalize(Planetoide.Position - Player.Position) * 500f,
                                                                       Vector3.Normalize(Planetoide.Position - Player.Position) * -1.0f, fire_shot_collide.RotationMatrix,
-                                                                      0.4f, PlayerMoveVelMax, maxFallObject, 6, 0, 0, 0, 0, Player);
+                                                                      0.4f, 0.2f, 32, 6, 0, 0, 0, 0, Player);
                                                     break;
                                                 }
                                             }
@@ -229,9 +229,9 @@ namespace AvatarOrbitroid
                                 if (UfosFlockEnemy[i].Killed(j) == true)
                                 {
                                     // The kill score scales with the flock's original energy. For
-                                    // example, with SkudHitsForBonus 10, energy 3 and multiplier
-                                    // 2, the score is 10 * 3 * 2 = 60.
-                                    int score = SkudHitsForBonus * UfosFlockEnemy[i].GetOriginalFlockEnergy() * Player.Multiplier;
+                                    // example, with energy 3 and multiplier 2, the score is
+                                    // 10 * 3 * 2 = 60.
+                                    int score = 10 * UfosFlockEnemy[i].GetOriginalFlockEnergy() * Player.Multiplier;
                                     Player.Score += score;
 
                                     if (fire_shot_collide != null)
@@ -299,9 +299,9 @@ namespace AvatarOrbitroid
                                 {
                                     if (UfosFlockEnemy[i].Killed(j) == true)
                                     {
-                                        bonusUfoPowerUp.Start(fire_shot_collide.Position + Vector3.Normalize(Planetoide.Position - Player.Position) * AvatarScale,
+                                        bonusUfoPowerUp.Start(fire_shot_collide.Position + Vector3.Normalize(Planetoide.Position - Player.Position) * 200f,
                                                               Vector3.Normalize(Planetoide.Position - Player.Position) * -1.0f, fire_shot_collide.RotationMatrix,
-                                                              0.3f, PlayerMoveVelMax, 0, 0, 0, 0, 0, 1, Player);
+                                                              0.3f, 0.2f, 0, 0, 0, 0, 0, 1, Player);
                                     }
                                 }
 
@@ -647,7 +647,7 @@ namespace AvatarOrbitroid
                                 {
                                     if (bonusUfoMina[k].Active == false)
                                     {
-                                        bonusUfoMina[k].Start(fire_shot_collide.Position + Vector3.Normalize(Planetoide.Position - Player.Position) * AvatarScale,
+                                        bonusUfoMina[k].Start(fire_shot_collide.Position + Vector3.Normalize(Planetoide.Position - Player.Position) * 200f,
                                                               Vector3.Normalize(Planetoide.Position - Player.Position) * -1.0f, fire_shot_collide.RotationMatrix,
                                                               0.35f, 0.25f, 6, 0, rnd.Next(3, 8), 0, 0, 0, Player);
                                         break;

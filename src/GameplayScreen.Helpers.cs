@@ -557,7 +557,7 @@ namespace AvatarOrbitroid
                         }
                         if ((Player.comboCounter >= 8))
                         {
-                            count = maxSatellites;
+                            count = 12;
                         }
                     }
                     else
@@ -573,11 +573,11 @@ namespace AvatarOrbitroid
                         }
                         if ((Player.comboCounter >= 8))
                         {
-                            count = SkudHitsForBonus;
+                            count = 10;
                         }
                     }
                     random03 = 0;
-                    bonusRubble[i].Start(rubbleData[index].model.Position, Vector3.Normalize(rubbleData[index].model.Velocity), rubbleData[index].model.RotationMatrix, 0.35f, PlayerMoveVelMax, count, type, random01, random02, random03, 0, Player);
+                    bonusRubble[i].Start(rubbleData[index].model.Position, Vector3.Normalize(rubbleData[index].model.Velocity), rubbleData[index].model.RotationMatrix, 0.35f, 0.2f, count, type, random01, random02, random03, 0, Player);
                     break;
                 }
             }

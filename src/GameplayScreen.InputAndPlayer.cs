@@ -269,7 +269,7 @@ namespace AvatarOrbitroid
                             cueSound[0] = audio.soundBank.GetCue("Jetboy_Shot_01");
                             cueSound[0].Play();
                         }
-                        Player.FireSetUp(eFireType.PowerGun, PlayerFireFreq * 6, 90, PlayerMoveVelMax, 0f, 0.01f, 0f, 5);
+                        Player.FireSetUp(eFireType.PowerGun, PlayerFireFreq * 6, 90, 0.2f, 0f, 0.01f, 0f, 5);
                     }
                     Player.FireShot();
                     fireShotComplete = true;

@@ -533,8 +533,6 @@ namespace AvatarOrbitroid
                     // Messages
                     texIfBomb = new Texture2D[4];
                     // The combo array has 11 slots, 0 through 10, filled in steps 47 to 57.
-                    // SkudHitsForBonus is used as the last index, so it must be at most 10 for
-                    // step 57 to stay in range.
                     texIfCombo = new Texture2D[11];
 
                     // Texture - Message - Time
@@ -640,7 +638,7 @@ namespace AvatarOrbitroid
 
                 case 57:
                     // Texture - Message - Combo
-                    texIfCombo[SkudHitsForBonus] = Content.Load<Texture2D>(@"Textures\if_combo_10");
+                    texIfCombo[10] = Content.Load<Texture2D>(@"Textures\if_combo_10");
 
                     break;
 

@@ -296,7 +296,7 @@ namespace AvatarOrbitroid
                             int addscorekill1 = 10000 * Player.Multiplier;
                             Player.Score += addscorekill1;
 
-                            msg = new Message(graphicsDevice, addscorekill1.ToString() + " pts.", 3500, fontMed, new Vector2(AvatarScale, AvatarScale), PlanetoideMantle.RotationMatrix
+                            msg = new Message(graphicsDevice, addscorekill1.ToString() + " pts.", 3500, fontMed, new Vector2(200f, 200f), PlanetoideMantle.RotationMatrix
                                                                     * Matrix.CreateTranslation(PlanetoideMantle.Position));
 
                             listMessage.Add(msg);
@@ -472,7 +472,7 @@ namespace AvatarOrbitroid
 
                 // This step runs for a single frame, so the message is queued once.
                 case 3:
-                        msg = new Message(graphicsDevice, "LEVEL COMPLETED", 3000, fontMed, new Vector2(0, -AvatarScale), Matrix.Identity);
+                        msg = new Message(graphicsDevice, "LEVEL COMPLETED", 3000, fontMed, new Vector2(0, -200), Matrix.Identity);
                         msg.Color = levelMsgColorHiLight;
 
                         listMessage.Add(msg);

@@ -298,7 +298,7 @@ namespace AvatarOrbitroid
 							int bonus = 5000 * Player.Multiplier;
 							Player.Score += bonus;
 							msg = new Message(graphicsDevice, bonus.ToString() + " pts.", 3500.0,
-								fontMed, new Vector2(AvatarScale, AvatarScale),
+								fontMed, new Vector2(200f, 200f),
 								PlanetoideMantle.RotationMatrix * Matrix.CreateTranslation(PlanetoideMantle.Position));
 							listMessage.Add(msg);
 							msg = new Message(graphicsDevice, "WAVES CLEARED!", 3000, PlayerMsBlink, fontMed,
@@ -327,7 +327,7 @@ namespace AvatarOrbitroid
 						}
 						break;
 					case 1:
-						if (PlanetoideMantle.Scale > PlayerMoveVelMax)
+						if (PlanetoideMantle.Scale > 0.2f)
 						{
 							PlanetoideMantle.Scale -= (delta_ms * 0.0001f);
 						}
@@ -394,7 +394,7 @@ namespace AvatarOrbitroid
 									levelParameters.coreEmissionVelocityFactor,
 									levelParameters.coreEmissionVelocityFactorRadial,
 									true, //order (random/index)
-									SkudHitsForBonus,
+									10,
 									levelParameters.coreRubblesScale);
 								break;
 							}
@@ -526,7 +526,7 @@ namespace AvatarOrbitroid
 						int bonus = 8000 * Player.Multiplier;
 						Player.Score += bonus;
 						msg = new Message(graphicsDevice, bonus.ToString() + " pts.", 3500.0,
-							fontMed, new Vector2(AvatarScale, AvatarScale),
+							fontMed, new Vector2(200f, 200f),
 							PlanetoideMantle.RotationMatrix * Matrix.CreateTranslation(PlanetoideMantle.Position));
 						listMessage.Add(msg);
 						if (levelParameters.bossIndex != -1)
@@ -836,10 +836,9 @@ namespace AvatarOrbitroid
 					int iType = 1; //zolla if 1 or 2, mine otherwise
 					if (levelParameters.fallObjectType == eFallObjectTypeLevParam.Mix)
 					{
-						// The upper bound is exclusive, so iType is 1..SkudHitsForBonus-1. Mines
-						// can only come out when SkudHitsForBonus is 4 or more, and a value below
-						// 1 makes Next throw.
-						iType = rnd.Next(1, SkudHitsForBonus);
+						// The upper bound is exclusive, so iType is 1..9: 1 and 2 give a zolla,
+						// 3 to 9 a mine.
+						iType = rnd.Next(1, 10);
 					}
 					else
 					{

@@ -115,9 +115,8 @@ namespace AvatarOrbitroid
                         }
                         break;
                     case 1:
-                        // The shield fades out and grows towards twice its size. The fade uses the
-                        // PlayerMinDistanceMinaToDie constant as its time divisor.
-                        this.SkudState.alpha = MathHelper.Lerp(this.SkudState.alpha, 0f, msec / GameplayScreen.PlayerMinDistanceMinaToDie);
+                        // The shield fades out and grows towards twice its size.
+                        this.SkudState.alpha = MathHelper.Lerp(this.SkudState.alpha, 0f, msec / 900f);
                         this.SkudState.Scale = MathHelper.Lerp(this.SkudState.Scale, 2f, msec / 800f);
 
                         // Rounding to 3 decimals ends the fade once alpha falls below 0.0005.

@@ -235,13 +235,12 @@ namespace AvatarOrbitroid
                 if( comboState == eComboState.Ready && endLevelState == 0 ) {
                    
                     // draw area invite to combo
-                    double ballistNotifyToMilliseconds = playerCollisionAlertMinDinstance;
+                    double ballistNotifyToMilliseconds = 1000;
                     comboReadyButtonBlinkTimer -= gameTime.ElapsedGameTime;
                     double blinkMillis = ballistNotifyToMilliseconds / 3;
 
-                    // The blink period comes from playerCollisionAlertMinDinstance, read as
-                    // milliseconds. The button shows while the timer is between one third of that
-                    // value and the full value.
+                    // The button shows while the timer is between one third of the 1000 ms blink
+                    // period and the full period.
                     if ( comboReadyButtonBlinkTimer.TotalMilliseconds > blinkMillis && comboReadyButtonBlinkTimer.TotalMilliseconds < ballistNotifyToMilliseconds ) {
                         float py;
                         // Without the HUD, the prompt moves up to the top border. Otherwise it

@@ -319,7 +319,7 @@ internal class Rubbles
 
             rubbleData[i].timerExplosion = TimeSpan.Zero;
 
-            // Energy by index: 40, 20, 10 (the value of maxRubbles), 5, 2.
+            // Energy by index: 40, 20, 10, 5, 2.
             if (i == 0)
             {
                 rubbleData[i].energy = 40;
@@ -336,7 +336,7 @@ internal class Rubbles
 
             if (i == 2 || i == 3)
             {
-                rubbleData[i].energy = maxRubbles;
+                rubbleData[i].energy = 10;
                 rubbleData[i].model.Velocity = direction * 1.0f + (spiral_x + spiral_y) * velocity_factor_radial;
             }
 
