@@ -165,7 +165,7 @@ namespace AvatarOrbitroid
             }
 
             // collision with satellite
-            for (int i = 6; i < 12; i++)
+            for (int i = maxSatellitesKiller; i < maxSatellites; i++)
             {
                 if (satelliteData[i].baseModel.active == true)
                 {
@@ -285,12 +285,12 @@ namespace AvatarOrbitroid
                                             comboState = eComboState.Ready;
                                         }
 
-                                        comboTimer_ms = TimeSpan.FromMilliseconds(15000);
+                                        comboTimer_ms = TimeSpan.FromMilliseconds(comboStepDuration_msec);
                                         comboUpdateNotifyTimer = TimeSpan.FromMilliseconds(3000);
                                     }
                                     else
                                     {
-                                        comboTimer_ms = TimeSpan.FromMilliseconds(15000);
+                                        comboTimer_ms = TimeSpan.FromMilliseconds(comboStepDuration_msec);
                                     }
                                 }
 
@@ -673,10 +673,10 @@ namespace AvatarOrbitroid
                 return;
 
             // satellites
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < maxSatellitesKiller; i++)
             {
-                // The dummy model stands in for the player in these tests. Touching satellites 0
-                // to 5 kills the player outright.
+                // The dummy model stands in for the player in these tests. Touching a killer
+                // satellite kills the player outright.
                 if (satelliteData[i].baseModel.Active == true)
                 {
                     if (Collision.Check_BS_BS(dummy, satelliteData[i].baseModel))

@@ -126,10 +126,10 @@ namespace AvatarOrbitroid
 
         private void UpdateParticlesManager(GameTime gameTime)
         {
-            // Exactly two emitter slots are updated. The cooldown keeps counting down after it
-            // goes negative, which keeps it at or below zero so ParticlesManagerStart accepts the
-            // next start.
-            for (int i = 0; i < 2; i++)
+            // Only the slots that eParticlesManager names are updated. The cooldown keeps counting
+            // down after it goes negative, which keeps it at or below zero so
+            // ParticlesManagerStart accepts the next start.
+            for (int i = 0; i < (int)eParticlesManager.max; i++)
             {
                 ParticlesManager[i].timerNext -= gameTime.ElapsedGameTime;
                 if (ParticlesManager[i].timerDuration > TimeSpan.Zero)
@@ -165,7 +165,7 @@ namespace AvatarOrbitroid
         private void JetboyBombCheckCollisionAndDestroy()
         {
             // SATELLITES
-            for (int i = 6; i <= 11; i++)
+            for (int i = maxSatellitesKiller; i < maxSatellites; i++)
             {
                 if (satelliteData[i].baseModel.Active)
                 {
@@ -185,7 +185,7 @@ namespace AvatarOrbitroid
                 }
             }
             // SECOND TEMPLATE
-            for (int i = 0; i <= 5; i++)
+            for (int i = 0; i < maxSatellitesKiller; i++)
             {
                 if (satelliteData[i].baseModel.Active)
                 {
@@ -454,7 +454,7 @@ namespace AvatarOrbitroid
 
             GameState = eGameState.StartIntro;
             // The intro lasts 3 seconds before play resumes.
-            restartIntroPauseTimer = TimeSpan.FromMilliseconds(3000.0);
+            restartIntroPauseTimer = TimeSpan.FromMilliseconds(RestartIntroPause_msec);
 
             // Restores full sound volume and clears combo state and vibration, so nothing carries
             // over from the previous level or from game over.
@@ -591,9 +591,10 @@ namespace AvatarOrbitroid
                 // Each call moves the orbit radius a fraction time/500 of the remaining distance
                 // toward PlayerOrbit_Far.
                 Player.OrbitRay = MathHelper.Lerp(Player.OrbitRay, PlayerOrbit_Far, time / 500f);
-                // The sequence ends only when the radius rounds to 1900.0 at one decimal. It has
-                // no effect while the player is invulnerable or when no sequence is active.
-                if (Math.Round((Double)Player.OrbitRay, 1) == 1900.0)
+                // The sequence ends only when the radius rounds to PlayerOrbit_Far at one
+                // decimal. It has no effect while the player is invulnerable or when no sequence
+                // is active.
+                if (Math.Round((Double)Player.OrbitRay, 1) == PlayerOrbit_Far)
                 {
                     completed = true;
                 }

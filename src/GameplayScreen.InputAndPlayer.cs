@@ -177,12 +177,13 @@ namespace AvatarOrbitroid
                         {
                             // The "unavailable" cue is only recreated and played when the previous
                             // one has finished. Repeated presses therefore never stack the sound.
-                            if (cueSound[13] == null) cueSound[13] = audio.soundBank.GetCue("Jetboy_Bomb_Unavailable");
-                            if (!cueSound[13].IsPlaying)
+                            if (cueSound[(int)Sounds.Jetboy_Bomb_Unavailable] == null)
+                                cueSound[(int)Sounds.Jetboy_Bomb_Unavailable] = audio.soundBank.GetCue("Jetboy_Bomb_Unavailable");
+                            if (!cueSound[(int)Sounds.Jetboy_Bomb_Unavailable].IsPlaying)
                             {
-                                cueSound[13].Stop(AudioStopOptions.Immediate);
-                                cueSound[13] = audio.soundBank.GetCue("Jetboy_Bomb_Unavailable");
-                                cueSound[13].Play();
+                                cueSound[(int)Sounds.Jetboy_Bomb_Unavailable].Stop(AudioStopOptions.Immediate);
+                                cueSound[(int)Sounds.Jetboy_Bomb_Unavailable] = audio.soundBank.GetCue("Jetboy_Bomb_Unavailable");
+                                cueSound[(int)Sounds.Jetboy_Bomb_Unavailable].Play();
                             }
                         }
                     }
@@ -214,60 +215,60 @@ namespace AvatarOrbitroid
                 if (currKeyboardState.IsKeyDown(Keys.Q) || currGamePadState.IsButtonDown(Buttons.LeftThumbstickDown))
                 {
                     // The ultra gun silences the normal, power-up and effect cues at once, then
-                    // keeps slot 4 playing for as long as the button is held.
+                    // keeps the huge shot cue playing for as long as the button is held.
                     if (comboState == eComboState.Activated)
                     {
-                        if (cueSound[0] != null)
+                        if (cueSound[(int)Sounds.Jetboy_Shot_01] != null)
                         {
-                            cueSound[0].Stop(AudioStopOptions.Immediate);
-                            cueSound[0] = null;
+                            cueSound[(int)Sounds.Jetboy_Shot_01].Stop(AudioStopOptions.Immediate);
+                            cueSound[(int)Sounds.Jetboy_Shot_01] = null;
                         }
-                        if (cueSound[1] != null)
+                        if (cueSound[(int)Sounds.Jetboy_Shot_01_powerup] != null)
                         {
-                            cueSound[1].Stop(AudioStopOptions.Immediate);
-                            cueSound[1] = null;
+                            cueSound[(int)Sounds.Jetboy_Shot_01_powerup].Stop(AudioStopOptions.Immediate);
+                            cueSound[(int)Sounds.Jetboy_Shot_01_powerup] = null;
                         }
-                        if (cueSound[2] != null)
+                        if (cueSound[(int)Sounds.Jetboy_Shot_02] != null)
                         {
-                            cueSound[2].Stop(AudioStopOptions.Immediate);
-                            cueSound[2] = null;
+                            cueSound[(int)Sounds.Jetboy_Shot_02].Stop(AudioStopOptions.Immediate);
+                            cueSound[(int)Sounds.Jetboy_Shot_02] = null;
                         }
-                        if (cueSound[3] != null)
+                        if (cueSound[(int)Sounds.Jetboy_Shot_02_powerup] != null)
                         {
-                            cueSound[3].Stop(AudioStopOptions.Immediate);
-                            cueSound[3] = null;
+                            cueSound[(int)Sounds.Jetboy_Shot_02_powerup].Stop(AudioStopOptions.Immediate);
+                            cueSound[(int)Sounds.Jetboy_Shot_02_powerup] = null;
                         }
                         // A cue is created only when its slot is null. Holding fire keeps one
                         // looping instance instead of restarting it every frame.
-                        if (cueSound[4] == null) 
+                        if (cueSound[(int)Sounds.Jetboy_Shot_Huge] == null) 
                         { 
-                            cueSound[4] = audio.soundBank.GetCue("Jetboy_Shot_Huge");
-                            cueSound[4].Play();
+                            cueSound[(int)Sounds.Jetboy_Shot_Huge] = audio.soundBank.GetCue("Jetboy_Shot_Huge");
+                            cueSound[(int)Sounds.Jetboy_Shot_Huge].Play();
                         }
                         Player.FireSetUp(eFireType.UltraGun, 40, 10, 1f, 0f, 0.012f, 0.25f, 1000);
                     }
                     else if (Player.WeaponPowerup)
                     {
-                        if (cueSound[0] != null)
+                        if (cueSound[(int)Sounds.Jetboy_Shot_01] != null)
                         {
                             // Switching to the power-up gun lets the plain shot cue finish as
                             // authored instead of cutting it off.
-                            cueSound[0].Stop(AudioStopOptions.AsAuthored);
-                            cueSound[0] = null;
+                            cueSound[(int)Sounds.Jetboy_Shot_01].Stop(AudioStopOptions.AsAuthored);
+                            cueSound[(int)Sounds.Jetboy_Shot_01] = null;
                         }
-                        if (cueSound[1] == null) 
+                        if (cueSound[(int)Sounds.Jetboy_Shot_01_powerup] == null) 
                         {
-                            cueSound[1] = audio.soundBank.GetCue("Jetboy_Shot_01_powerup");
-                            cueSound[1].Play();
+                            cueSound[(int)Sounds.Jetboy_Shot_01_powerup] = audio.soundBank.GetCue("Jetboy_Shot_01_powerup");
+                            cueSound[(int)Sounds.Jetboy_Shot_01_powerup].Play();
                         }
                         Player.FireSetUp(eFireType.PowerGun, PlayerFireFreq, 50, 0.25f, 0f, 0.02f, 0f, 5);
                     }
                     else
                     {
-                        if (cueSound[0] == null)
+                        if (cueSound[(int)Sounds.Jetboy_Shot_01] == null)
                         {
-                            cueSound[0] = audio.soundBank.GetCue("Jetboy_Shot_01");
-                            cueSound[0].Play();
+                            cueSound[(int)Sounds.Jetboy_Shot_01] = audio.soundBank.GetCue("Jetboy_Shot_01");
+                            cueSound[(int)Sounds.Jetboy_Shot_01].Play();
                         }
                         Player.FireSetUp(eFireType.PowerGun, PlayerFireFreq * 6, 90, 0.2f, 0f, 0.01f, 0f, 5);
                     }
@@ -282,39 +283,39 @@ namespace AvatarOrbitroid
             // Shot sound stop
             if (!fireShotComplete)
             {
-                if (cueSound[0] != null)
+                if (cueSound[(int)Sounds.Jetboy_Shot_01] != null)
                 {
-                    cueSound[0].Stop(AudioStopOptions.AsAuthored);
-                    cueSound[0] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_01].Stop(AudioStopOptions.AsAuthored);
+                    cueSound[(int)Sounds.Jetboy_Shot_01] = null;
                 }
-                if (cueSound[1] != null)
+                if (cueSound[(int)Sounds.Jetboy_Shot_01_powerup] != null)
                 {
-                    cueSound[1].Stop(AudioStopOptions.AsAuthored);
-                    cueSound[1] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_01_powerup].Stop(AudioStopOptions.AsAuthored);
+                    cueSound[(int)Sounds.Jetboy_Shot_01_powerup] = null;
                 }
             }
             // Effect sound stop
             if (!fireEffectComplete)
             {
-                if (cueSound[2] != null)
+                if (cueSound[(int)Sounds.Jetboy_Shot_02] != null)
                 {
-                    cueSound[2].Stop(AudioStopOptions.AsAuthored);
-                    cueSound[2] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_02].Stop(AudioStopOptions.AsAuthored);
+                    cueSound[(int)Sounds.Jetboy_Shot_02] = null;
                 }
-                if (cueSound[3] != null)
+                if (cueSound[(int)Sounds.Jetboy_Shot_02_powerup] != null)
                 {
-                    cueSound[3].Stop(AudioStopOptions.AsAuthored);
-                    cueSound[3] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_02_powerup].Stop(AudioStopOptions.AsAuthored);
+                    cueSound[(int)Sounds.Jetboy_Shot_02_powerup] = null;
                 }
             }
             // Any special shot sound stop
             if (!fireShotComplete && !fireEffectComplete
                 || comboState != eComboState.Activated)
             {
-                if (cueSound[4] != null)
+                if (cueSound[(int)Sounds.Jetboy_Shot_Huge] != null)
                 {
-                    cueSound[4].Stop(AudioStopOptions.AsAuthored);
-                    cueSound[4] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_Huge].Stop(AudioStopOptions.AsAuthored);
+                    cueSound[(int)Sounds.Jetboy_Shot_Huge] = null;
                 }
             }
             // Return player camera to normal position
@@ -400,13 +401,13 @@ namespace AvatarOrbitroid
             {
                 case eSatelliteType.Killer:
                     // Satelittes index
-                    for (int i = 0; i <= 5; i++)
+                    for (int i = 0; i < maxSatellitesKiller; i++)
                     {
                         satelliteData[i].baseModel.Active = false;
                         satelliteData[i].baseModel.Visible = false;
                     }
                     // Max satellites per level
-                    if (max > 6) return false;
+                    if (max > maxSatellitesKiller) return false;
                     for (int i = 0; i < max; i++)
                     {
                         satelliteData[i].baseModel.Active = true;
@@ -419,14 +420,14 @@ namespace AvatarOrbitroid
                     break;
                 case eSatelliteType.Target:
                     // Satelittes index
-                    for (int i = 6; i <= 11; i++)
+                    for (int i = maxSatellitesKiller; i < maxSatellites; i++)
                     {
                         satelliteData[i].baseModel.Active = false;
                         satelliteData[i].baseModel.Visible = false;
                     }
                     // Max satellites per level
-                    if (max > 6) return false;
-                    for (int i = 6; i < (6 + max); i++)
+                    if (max > maxSatellitesTarget) return false;
+                    for (int i = maxSatellitesKiller; i < (maxSatellitesKiller + max); i++)
                     {
                         satelliteData[i].baseModel.Active = true;
                         satelliteData[i].baseModel.Visible = true;
@@ -655,8 +656,8 @@ namespace AvatarOrbitroid
             // Collision alert for Satelites
             if (!JetboyCollisionAlert.Active)
             {
-                // Only killer satellites in slots 0–5 raise the alert. Target satellites never do.
-                for (int i = 0; i <= 5; i++)
+                // Only killer satellites raise the alert. Target satellites never do.
+                for (int i = 0; i < maxSatellitesKiller; i++)
                 {
                     distance = Vector3.Distance(Player.Position, satelliteData[i].baseModel.Position);
                     if (distance < playerCollisionAlertMinDinstance)

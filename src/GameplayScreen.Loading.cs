@@ -120,17 +120,16 @@ namespace AvatarOrbitroid
 
                 case 4:
                     // Initialization
-                    cueSound = new Cue[14];
+                    cueSound = new Cue[(int)Sounds.max];
                     // Cues are created later, so every slot starts as null; the explicit
-                    // assignments only repeat the array defaults. Slot maxSatellites is indexed
-                    // here, so maxSatellites must be below 14.
-                    cueSound[0] = null;
-                    cueSound[2] = null;
-                    cueSound[1] = null;
-                    cueSound[3] = null;
-                    cueSound[4] = null;
-                    cueSound[maxSatellites] = null;
-                    cueSound[13] = null;
+                    // assignments only repeat the array defaults.
+                    cueSound[(int)Sounds.Jetboy_Shot_01] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_02] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_01_powerup] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_02_powerup] = null;
+                    cueSound[(int)Sounds.Jetboy_Shot_Huge] = null;
+                    cueSound[(int)Sounds.Ambience_01] = null;
+                    cueSound[(int)Sounds.Jetboy_Bomb_Unavailable] = null;
 
                     // Initialize the sound categories.
                     soundCategory = ScreenManager.AudioObjects.audioEngine.GetCategory("Default");
@@ -361,10 +360,8 @@ namespace AvatarOrbitroid
                     ScreenManager.fadeInOutOverall = new FadeInOut(Content, graphicsDevice);
 
                     // Managers
-                    ParticlesManager = new structParticlesManager[8];
-                    // The fixed size 8 matches the array just allocated; both must change
-                    // together.
-                    for (int i = 0; i < 8; i++)
+                    ParticlesManager = new structParticlesManager[maxParticlesManagers];
+                    for (int i = 0; i < maxParticlesManagers; i++)
                     {
                         ParticlesManager[i].Active = false;
                         ParticlesManager[i].timerDuration = TimeSpan.Zero;

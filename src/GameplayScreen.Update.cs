@@ -554,7 +554,7 @@ namespace AvatarOrbitroid
                         soundCategory.Stop(AudioStopOptions.AsAuthored);
                         
 
-                        ScreenManager.AddScreen(new SaveGameMenuScreen(Player.Score, currentLevel, 8), ScreenManager.playerIndex);
+                        ScreenManager.AddScreen(new SaveGameMenuScreen(Player.Score, currentLevel, MaxLevels), ScreenManager.playerIndex);
 
                         endLevelState++;
                     }
@@ -565,16 +565,14 @@ namespace AvatarOrbitroid
                     break;
 
                 case 8:
-                    const int LevelsNum = 8;
-
-                    // Below LevelsNum the next level is currentLevel + 1. At LevelsNum or above,
+                    // Below MaxLevels the next level is currentLevel + 1. At MaxLevels or above,
                     // the run ends with credits, or with game over in OneShotMode.
-                    if (currentLevel < LevelsNum)
+                    if (currentLevel < MaxLevels)
                     {
                         ScreenManager.fadeInOutOverall.Start(eFadeType.In, 0.0003f, new Vector3(0, 0, 0));
 
                         int newLevel = currentLevel;
-                        if (newLevel < LevelsNum) newLevel++;
+                        if (newLevel < MaxLevels) newLevel++;
 
                         StartLevel(newLevel, eLevelPhase.Attack);
                     }
@@ -712,7 +710,7 @@ namespace AvatarOrbitroid
                     {
                         // Every 15 s outside the power-up the combo counter drops by one, never
                         // below 0.
-                        comboTimer_ms = System.TimeSpan.FromMilliseconds(15000);
+                        comboTimer_ms = System.TimeSpan.FromMilliseconds(comboStepDuration_msec);
 
                         if (Player.comboCounter > 0)
                             Player.comboCounter--;
@@ -783,7 +781,7 @@ namespace AvatarOrbitroid
 
                         case 4:
                             // Reached on one frame only, because comboState changes here.
-                            comboTimer_ms = System.TimeSpan.FromMilliseconds(15000);
+                            comboTimer_ms = System.TimeSpan.FromMilliseconds(comboDuration_msec);
                             comboState = eComboState.Activated;
                             break;
                     }

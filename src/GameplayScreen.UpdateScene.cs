@@ -49,7 +49,7 @@ namespace AvatarOrbitroid
 				}
 				if (!isHostile)
 				{
-					for (int lOrb = 6; lOrb <= 11; lOrb++)
+					for (int lOrb = maxSatellitesKiller; lOrb < maxSatellites; lOrb++)
 					{
 						if (Collision.Intersect_BS_BS(satelliteData[lOrb].baseModel, mirinoBs))
 						{
@@ -618,7 +618,7 @@ namespace AvatarOrbitroid
 			float delta_ms = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 			if (levelPhase == eLevelPhase.Initialization && levelSubPhase == 1)
 			{
-				for (int i = 0; i < 6; i++)
+				for (int i = 0; i < maxSatellitesKiller; i++)
 				{
 					satelliteData[i].orbit += (delta_ms * 0.4f);
 				}
