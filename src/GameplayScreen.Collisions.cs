@@ -16,8 +16,6 @@ namespace AvatarOrbitroid
         /// </summary>
         void CollisionTestFirePlayer(GameTime gameTime)
         {
-            double totalMilliseconds = gameTime.ElapsedGameTime.TotalMilliseconds;
-
             // exit if fire button is not pressed
             if (!Player.press_fire) return;
 
@@ -120,7 +118,7 @@ namespace AvatarOrbitroid
                                     // The lerp step grows with the mesh count. For example, 40
                                     // meshes give 40 * 0.005 = 0.2, so each kill moves the glow a
                                     // fifth of the way toward red.
-                                    skud_state_glow_color = Vector3.Lerp(skud_state_glow_color, newCol , (float) Skud.GetModel().Meshes.Count * 0.005f);
+                                    skud_state_glow_color = Vector3.Lerp(skud_state_glow_color, newCol , Skud.GetModel().Meshes.Count * 0.005f);
 
                                     // setup a particle system to represent the spark
                                     if (fire_shot_collide != null)
@@ -788,8 +786,6 @@ namespace AvatarOrbitroid
         /// </summary>
         void CollisionTest(GameTime gameTime)
         {
-            double totalMilliseconds = gameTime.ElapsedGameTime.TotalMilliseconds;
-
             // falling object
             for (int i = 0; i < FallObject.Length; i++)
             {

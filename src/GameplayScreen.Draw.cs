@@ -43,7 +43,7 @@ namespace AvatarOrbitroid
                 frame_rate_time += gameTime.ElapsedGameTime;
                 if (frame_rate_time.TotalSeconds > 1.0)
                 {
-                    frame_rate = (int)((((float)frame_rate_count + 0.5f)) / (float)frame_rate_time.TotalSeconds);
+                    frame_rate = (int)((frame_rate_count + 0.5f) / (float)frame_rate_time.TotalSeconds);
                     frame_rate_time = TimeSpan.Zero;
                     frame_rate_count = 0;
                 }

@@ -227,9 +227,7 @@ namespace AvatarOrbitroid
                                         if (levelParameters.UfoWaves > 0)
                                         {
                                             levelParameters.UfoWaves--;
-                                            // The duration is passed in seconds, 2500 ms giving
-                                            // 2.5.
-                                            interfaceNotifyWaves.Start(2500f / 1000f);
+                                            interfaceNotifyWaves.Start(2.5f);
                                         }
                                     }
                                     // The score scales with the flock's starting energy. For
@@ -587,18 +585,13 @@ namespace AvatarOrbitroid
         {
             if ((Player.State != ePlayerState.Invulnerability) && (PlayerIncomingSequenceActive))
             {
-                bool completed = false;
                 // Each call moves the orbit radius a fraction time/500 of the remaining distance
                 // toward PlayerOrbit_Far.
                 Player.OrbitRay = MathHelper.Lerp(Player.OrbitRay, PlayerOrbit_Far, time / 500f);
                 // The sequence ends only when the radius rounds to PlayerOrbit_Far at one
                 // decimal. It has no effect while the player is invulnerable or when no sequence
                 // is active.
-                if (Math.Round((Double)Player.OrbitRay, 1) == PlayerOrbit_Far)
-                {
-                    completed = true;
-                }
-                if (completed)
+                if (Math.Round(Player.OrbitRay, 1) == PlayerOrbit_Far)
                 {
                     Player.State = ePlayerState.Play;
                     PlayerIncomingSequenceActive = false;

@@ -153,7 +153,7 @@ namespace AvatarOrbitroid
 
                 // The steer value is written as the animation position every frame. This sets the
                 // avatar's lean directly instead of letting the clip play.
-                customAnimations[0].CurrentPosition = TimeSpan.FromMilliseconds((double)steer_from_milliseconds);
+                customAnimations[0].CurrentPosition = TimeSpan.FromMilliseconds(steer_from_milliseconds);
 
                 // Check dynamic key input
                 // Bomb Drop
@@ -555,22 +555,14 @@ namespace AvatarOrbitroid
                     // state changes.
                     if (PlayerBlink.Milliseconds <= 0)
                         PlayerBlink = TimeSpan.FromMilliseconds(PlayerMsBlink);
-                    bool bLerpComplete = false;
                     Player.OrbitRay = MathHelper.Lerp(Player.OrbitRay, PlayerOrbit_Far, ms / 500);
                     // The orbit counts as reached when it rounds to PlayerOrbit_Far at one
                     // decimal. Invulnerability ends only after both the timer has hit zero and
                     // this lerp has settled.
-                    if (Math.Round(Player.OrbitRay, 1) == PlayerOrbit_Far)
+                    if (Player.InvulnerabilityMilliseconds == 0 && Math.Round(Player.OrbitRay, 1) == PlayerOrbit_Far)
                     {
-                        bLerpComplete = true;
-                    }
-                    if (Player.InvulnerabilityMilliseconds == 0)
-                    {
-                        if (bLerpComplete == true)
-                        {
-                            Player.State = ePlayerState.Play;
-                            PlayerIncomingSequenceActive = false;
-                        }
+                        Player.State = ePlayerState.Play;
+                        PlayerIncomingSequenceActive = false;
                     }
                     break;
                 case ePlayerState.Play:
@@ -707,7 +699,7 @@ namespace AvatarOrbitroid
                         break;
                     case 2: // Expansion
                         JetboyBomb.Scale = MathHelper.Lerp(JetboyBomb.Scale, 2f,
-                            (float)ms / 300);
+                            ms / 300);
                         if (JetboyBomb.Scale > 1)
                         {
                             // The collision sweep runs once, on the frame the scale first passes
@@ -718,9 +710,9 @@ namespace AvatarOrbitroid
                         break;
                     case 3: // Fade out
                         JetboyBomb.Scale = MathHelper.Lerp(JetboyBomb.Scale, 2f,
-                            (float)ms / 300);
+                            ms / 300);
                         if (JetboyBomb.alpha > 0f)
-                            JetboyBomb.alpha -= (float)ms * 0.001f;
+                            JetboyBomb.alpha -= ms * 0.001f;
                         else
                             JetboyBomb.alpha = 0f;
                         // End

@@ -381,10 +381,7 @@ namespace AvatarOrbitroid
 
                     // Steer.
                     CustomAvatarAnimationData custom_steer = Content.Load<CustomAvatarAnimationData>("Models/Steer");
-                    // Subtracting 0.0 leaves the clip length unchanged. The length is rebuilt as a
-                    // TimeSpan from milliseconds for the player.
-                    TimeSpan timeSpan = TimeSpan.FromMilliseconds(custom_steer.Length.TotalMilliseconds - 0.0);
-                    customAnimations[0] = new CustomAvatarAnimationPlayer(custom_steer.Name, timeSpan, custom_steer.Keyframes);
+                    customAnimations[0] = new CustomAvatarAnimationPlayer(custom_steer.Name, custom_steer.Length, custom_steer.Keyframes);
                     // A speed of 1.0 plays the steer clip at its authored rate.
                     customAnimations[0].Speed = 1.0;
 
@@ -814,16 +811,16 @@ namespace AvatarOrbitroid
                     {
                         // The start level defaults to 1. It stays 1 if the menu text matches none
                         // of the cases.
-                        int levelStart = 0x0001;
+                        int levelStart = 1;
                         MainMenuScreen mainMenu = new MainMenuScreen();
                         // The game mode is chosen by comparing the text of the second entry of a
                         // freshly created MainMenuScreen. The strings must match that entry's text
                         // exactly, or GameMode keeps its previous value.
-                        switch (mainMenu.menuEntries[0x0001].Text)
+                        switch (mainMenu.menuEntries[1].Text)
                         {
                             case "ARCADE MODE":
                                 GameMode = eGameMode.ArcadeMode;
-                                levelStart = 0x0001;
+                                levelStart = 1;
                                 break;
 
                             case "ONE SHOT MODE":
@@ -857,11 +854,11 @@ namespace AvatarOrbitroid
                     Player.SetPlanetTarget(Planetoide.Position, PlayerOrbit_Far);
 
                     // Setup player lives and continues
-                    Player.Life = 0x0003;
-                    Player.Bomb = 0x0003;
-                    Player.Continue = 0x0003;
+                    Player.Life = 3;
+                    Player.Bomb = 3;
+                    Player.Continue = 3;
                     Player.Scale = 1.0f;
-                    Player.comboCounter = 0x00;
+                    Player.comboCounter = 0;
 
                     break;
 

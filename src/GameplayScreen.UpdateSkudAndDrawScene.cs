@@ -440,7 +440,7 @@ namespace AvatarOrbitroid
                 #region core colore scudo + render
                 // The frame scale is relative to a 1280-pixel-wide viewport. At 640 wide it is
                 // 0.5.
-                float scale = (float)this.graphicsDevice.Viewport.Width / 1280f;
+                float scale = this.graphicsDevice.Viewport.Width / 1280f;
                 this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
                 {
                     Matrix transform = this.PlanetoideCore.RotationMatrix * Matrix.CreateTranslation(this.PlanetoideCore.Position);                    
@@ -503,7 +503,7 @@ namespace AvatarOrbitroid
 
         public void DrawSatellites(Matrix view, Matrix projection)
         {
-            Matrix world; int i = 0;
+            Matrix world;
             // Each slot's bonus is drawn even when its satellite is inactive, so a bonus can
             // outlive the satellite that carried it.
             for (int numSat = 0; numSat < GameplayScreen.maxSatellites; numSat++)
@@ -523,7 +523,6 @@ namespace AvatarOrbitroid
                 }
                 // draw sat bonus
                 this.satelliteData[numSat].bonus.Draw(view, projection, this.lightPosition);
-                i++;
             }
         }
 
@@ -533,8 +532,6 @@ namespace AvatarOrbitroid
             // A missing or hidden barrier draws nothing and changes no render state.
             if (this.Barriera == null) return;
             if (!this.Barriera.Visible) return;
-
-            float msec = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
             // Transformation Matrix
             NormalMapEffectParam nmep;
@@ -554,8 +551,6 @@ namespace AvatarOrbitroid
         //Mirino
         public void DrawMirino(float aspect_ratio, Matrix view, Matrix projection, GameTime gameTime)
         {
-            float msec = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-
             this.graphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
             // Both crosshair models use standard alpha blending with depth writes enabled.
             this.graphicsDevice.RenderState.AlphaBlendEnable = true;

@@ -381,7 +381,7 @@ internal class Rubbles
     public bool Hitable()
     {
         // True only once the countdown has been clamped to exactly zero.
-        return (timer_hit_active == TimeSpan.Zero) ? true : false;
+        return timer_hit_active == TimeSpan.Zero;
     }
 
     /////////////////////////////////////
