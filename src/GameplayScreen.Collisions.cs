@@ -271,7 +271,7 @@ namespace AvatarOrbitroid
                                 if (comboState == eComboState.Load)
                                 {
                                     // Only a perfect flock raises the combo. Any hit while
-                                    // Collecting still refreshes the 15 second combo timer.
+                                    // loading still refreshes the 15 second combo timer.
                                     if (flockPerfect == true)
                                     {
                                         Player.comboCounter++;

@@ -177,9 +177,9 @@ namespace AvatarOrbitroid
                         satelliteData[i].baseModel.Visible = false;
                         satelliteData[i].energy = 0;
                         satelliteData[i].timerExplosion = TimeSpan.FromMilliseconds(500d);
-                        int num = 500 * Player.Multiplier;
-                        Player.Score += num;
-                        msg = new Message(graphicsDevice, num.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), satelliteData[i].baseModel.RotationMatrix * Matrix.CreateTranslation(satelliteData[i].baseModel.Position));
+                        int score = 500 * Player.Multiplier;
+                        Player.Score += score;
+                        msg = new Message(graphicsDevice, score.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), satelliteData[i].baseModel.RotationMatrix * Matrix.CreateTranslation(satelliteData[i].baseModel.Position));
                         listMessage.Add(msg);
                     }
                 }
@@ -195,9 +195,9 @@ namespace AvatarOrbitroid
                         satelliteData[i].baseModel.Visible = false;
                         satelliteData[i].energy = 0;
                         satelliteData[i].timerExplosion = TimeSpan.FromMilliseconds(1000d);
-                        int num = 500 * Player.Multiplier;
-                        Player.Score += num;
-                        msg = new Message(graphicsDevice, num.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), satelliteData[i].baseModel.RotationMatrix * Matrix.CreateTranslation(satelliteData[i].baseModel.Position));
+                        int score = 500 * Player.Multiplier;
+                        Player.Score += score;
+                        msg = new Message(graphicsDevice, score.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), satelliteData[i].baseModel.RotationMatrix * Matrix.CreateTranslation(satelliteData[i].baseModel.Position));
                         listMessage.Add(msg);
                     }
                 }
@@ -219,8 +219,8 @@ namespace AvatarOrbitroid
                                 if (Collision.Check_BS_BS(UfosFlockEnemy[i].ufoData[ii].baseModel, JetboyBomb))
                                 {
                                     UfosFlockEnemy[i].ufoData[ii].energy = 0;
-                                    Boolean boss_active;
-                                    UfosFlockEnemy[i].UfoHit(ii, out boss_active);
+                                    bool flockPerfect;
+                                    UfosFlockEnemy[i].UfoHit(ii, out flockPerfect);
                                     // decremento numero di flotte attive x level
                                     if ((UfosFlockEnemy[i].UfoToKill() == 0) && (i > 0))
                                     {
@@ -232,9 +232,9 @@ namespace AvatarOrbitroid
                                     }
                                     // The score scales with the flock's starting energy. For
                                     // example, energy 5 with multiplier 2 gives 10 * 5 * 2 = 100.
-                                    int num = 10 * UfosFlockEnemy[i].GetOriginalFlockEnergy() * Player.Multiplier;
-                                    Player.Score += num;
-                                    msg = new Message(graphicsDevice, num.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), UfosFlockEnemy[i].ufoData[ii].baseModel.RotationMatrix * Matrix.CreateTranslation(UfosFlockEnemy[i].ufoData[ii].baseModel.Position));
+                                    int score = 10 * UfosFlockEnemy[i].GetOriginalFlockEnergy() * Player.Multiplier;
+                                    Player.Score += score;
+                                    msg = new Message(graphicsDevice, score.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), UfosFlockEnemy[i].ufoData[ii].baseModel.RotationMatrix * Matrix.CreateTranslation(UfosFlockEnemy[i].ufoData[ii].baseModel.Position));
                                     listMessage.Add(msg);
                                 }
                             }
@@ -255,22 +255,22 @@ namespace AvatarOrbitroid
                             planetoideDetriti[i].rubbleData[ii].energy = 0;
                             planetoideDetriti[i].Hit(ii, Player);
 
-                            Int32 num;
+                            int score;
                             // Names containing "Detriti_a" are worth 150 per multiplier and all
                             // others 100. RubbleBonusStart compares the asset name exactly, so a
                             // name that only contains the text is scored as the larger kind but
                             // gets the smaller bonus.
                             if (planetoideDetriti[i].GetBaseModel(ii).GetAssetName().Contains("Detriti_a"))
                             { 
-                                num = 150 * Player.Multiplier; 
+                                score = 150 * Player.Multiplier; 
                             }
                             else
                             { 
-                                num = 100 * Player.Multiplier; 
+                                score = 100 * Player.Multiplier; 
                             }
 
-                            Player.Score += num;
-                            msg = new Message(graphicsDevice, num.ToString(), 2000.0, fontSmall, new Vector2(0f, 0f), planetoideDetriti[i].rubbleData[ii].model.RotationMatrix * Matrix.CreateTranslation(planetoideDetriti[i].rubbleData[ii].model.Position));
+                            Player.Score += score;
+                            msg = new Message(graphicsDevice, score.ToString(), 2000.0, fontSmall, new Vector2(0f, 0f), planetoideDetriti[i].rubbleData[ii].model.RotationMatrix * Matrix.CreateTranslation(planetoideDetriti[i].rubbleData[ii].model.Position));
                             listMessage.Add(msg);
 
                             // Must run after Hit, and while rubbleData[ii] still holds the piece's
@@ -294,10 +294,9 @@ namespace AvatarOrbitroid
                             FallObject[i].energy = 0;
                             FallObject[i].Hit(Player);
 
-                            Int32 num;
-                            num = 800 * Player.Multiplier;
-                            Player.Score += num;
-                            msg = new Message(graphicsDevice, num.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), FallObject[i].GetBaseModel().RotationMatrix * Matrix.CreateTranslation(FallObject[i].GetBaseModel().Position));
+                            int score = 800 * Player.Multiplier;
+                            Player.Score += score;
+                            msg = new Message(graphicsDevice, score.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), FallObject[i].GetBaseModel().RotationMatrix * Matrix.CreateTranslation(FallObject[i].GetBaseModel().Position));
                             listMessage.Add(msg);
                         }
                     }
@@ -314,9 +313,9 @@ namespace AvatarOrbitroid
                         if (Collision.Check_BS_BS(UfosFlockEnemy[i].mines.arrayMineData[ii].mine, JetboyBomb))
                         {
                             UfosFlockEnemy[i].mines.Hit(ii);
-                            int num = 200 * Player.Multiplier;
-                            Player.Score += num;
-                            msg = new Message(graphicsDevice, num.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), UfosFlockEnemy[i].mines.arrayMineData[ii].mine.RotationMatrix * Matrix.CreateTranslation(UfosFlockEnemy[i].mines.arrayMineData[ii].mine.Position));
+                            int score = 200 * Player.Multiplier;
+                            Player.Score += score;
+                            msg = new Message(graphicsDevice, score.ToString(), 2500.0, fontSmall, new Vector2(0f, 0f), UfosFlockEnemy[i].mines.arrayMineData[ii].mine.RotationMatrix * Matrix.CreateTranslation(UfosFlockEnemy[i].mines.arrayMineData[ii].mine.Position));
                             listMessage.Add(msg);
                         }
                     }
@@ -347,8 +346,7 @@ namespace AvatarOrbitroid
                             if (boss_active)
                             {
                                 Vector3 position = Vector3.Zero;
-                                int num;
-                                num = 500 * Player.Multiplier;
+                                int score = 500 * Player.Multiplier;
                                 // The score label is placed at the first mesh flagged as
                                 // colliding. If none is flagged, it appears at the origin.
                                 for (int m = 0; m < boss[index].GetBaseModelPart(boss_model_part).CollisionData.MeshCollide.Length; m++)
@@ -359,7 +357,7 @@ namespace AvatarOrbitroid
                                         break;
                                     }
                                 }
-                                msg = new Message(graphicsDevice, num.ToString(), 2000.0, fontSmall, new Vector2(0f, 0f), boss[index].GetBaseModelPart(boss_model_part).RotationMatrix * Matrix.CreateTranslation(position));
+                                msg = new Message(graphicsDevice, score.ToString(), 2000.0, fontSmall, new Vector2(0f, 0f), boss[index].GetBaseModelPart(boss_model_part).RotationMatrix * Matrix.CreateTranslation(position));
                                 listMessage.Add(msg);
                             }
                             break;

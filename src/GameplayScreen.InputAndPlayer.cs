@@ -638,7 +638,7 @@ namespace AvatarOrbitroid
                 {
                     distance = Vector3.Distance(Player.Position, FallObject[i].GetBaseModel().Position);
                     // Falling objects only raise the alert while their alpha is below 1.
-                    if (distance < playerCollisionAlertMinDinstance && FallObject[i].GetBaseModel().alpha < 1f)
+                    if (distance < playerCollisionAlertMinDistance && FallObject[i].GetBaseModel().alpha < 1f)
                     {
                         JetboyCollisionAlert.Active = true;
                         break;
@@ -652,7 +652,7 @@ namespace AvatarOrbitroid
                 for (int i = 0; i < maxSatellitesKiller; i++)
                 {
                     distance = Vector3.Distance(Player.Position, satelliteData[i].baseModel.Position);
-                    if (distance < playerCollisionAlertMinDinstance)
+                    if (distance < playerCollisionAlertMinDistance)
                     {
                         JetboyCollisionAlert.Active = true;
                         break;

@@ -52,7 +52,7 @@ namespace AvatarOrbitroid
                 Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
 
                 // Draw the text.
-                Vector2 len_metsage = fontMed.MeasureString(message);
+                Vector2 len_message = fontMed.MeasureString(message);
                 // The whole line is centred using the full-width string rather than the current
                 // one. Both draw calls then share one left edge.
                 Vector2 textPosition = (viewportSize - fontMed.MeasureString(message + message_percent)) / 2;
@@ -66,7 +66,7 @@ namespace AvatarOrbitroid
                 spriteBatch.DrawString(fontMed, message, textPosition, color);
                 // The percentage is drawn just after "Loading ", shifted right by that word's
                 // measured width.
-                spriteBatch.DrawString(fontMed, message_percent_loading, new Vector2(textPosition.X + len_metsage.X, textPosition.Y), color);
+                spriteBatch.DrawString(fontMed, message_percent_loading, new Vector2(textPosition.X + len_message.X, textPosition.Y), color);
                 spriteBatch.End();
             }
 

@@ -60,9 +60,9 @@ namespace AvatarOrbitroid
                 return;
             }
 
-            // Raw frame time in milliseconds, despite the name; every rate below is per
-            // millisecond. At 60 fps this is about 16.67.
-            float elapsedTimeClamped = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+            // Frame time in milliseconds; every rate below is per millisecond. At 60 fps this is
+            // about 16.67.
+            float elapsedTimeMs = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
 
 
@@ -77,9 +77,9 @@ namespace AvatarOrbitroid
 
             // planetoide
             Planetoide.RotationMatrix =
-                Matrix.CreateRotationX(MathHelper.ToRadians(planetoideData.rot.X += elapsedTimeClamped * planetoideData.rotVel.X))
-                * Matrix.CreateRotationY(MathHelper.ToRadians(planetoideData.rot.Y += elapsedTimeClamped * planetoideData.rotVel.Y))
-                * Matrix.CreateRotationZ(MathHelper.ToRadians(planetoideData.rot.Z += elapsedTimeClamped * planetoideData.rotVel.Z));
+                Matrix.CreateRotationX(MathHelper.ToRadians(planetoideData.rot.X += elapsedTimeMs * planetoideData.rotVel.X))
+                * Matrix.CreateRotationY(MathHelper.ToRadians(planetoideData.rot.Y += elapsedTimeMs * planetoideData.rotVel.Y))
+                * Matrix.CreateRotationZ(MathHelper.ToRadians(planetoideData.rot.Z += elapsedTimeMs * planetoideData.rotVel.Z));
 
 
 
@@ -153,8 +153,8 @@ namespace AvatarOrbitroid
                 Jumpgate.Update();
                 // These angles go in as radians, unlike the planetoid, whose angles are kept in
                 // degrees.
-                Jumpgate.RotationMatrix = Matrix.CreateRotationZ(Jumpgate._rotationZ += elapsedTimeClamped * Jumpgate._velocity_rotation.Z)
-                                            * Matrix.CreateRotationX(Jumpgate._rotationX += elapsedTimeClamped * Jumpgate._velocity_rotation.X);
+                Jumpgate.RotationMatrix = Matrix.CreateRotationZ(Jumpgate._rotationZ += elapsedTimeMs * Jumpgate._velocity_rotation.Z)
+                                            * Matrix.CreateRotationX(Jumpgate._rotationX += elapsedTimeMs * Jumpgate._velocity_rotation.X);
             }
 
 
@@ -173,15 +173,15 @@ namespace AvatarOrbitroid
                     // alpha has passed roughly 0.95. Amount 16.67 / 800 ≈ 0.021 per frame at 60
                     // fps. The gate leaves this step only once the end sequence is running and the
                     // player has sunk to OrbitRay <= 0.
-                    Jumpgate.alpha = MathHelper.Lerp(Jumpgate.alpha, 1, elapsedTimeClamped / (1000 * 0.80f));
+                    Jumpgate.alpha = MathHelper.Lerp(Jumpgate.alpha, 1, elapsedTimeMs / (1000 * 0.80f));
 
                     if (System.Math.Round(Jumpgate.alpha, 1) == 1 && endLevelState >= 2 && Player.OrbitRay <= 0)
                         Jumpgate.State++;
                     break;
 
                 case 3:
-                    Jumpgate.alpha = MathHelper.Lerp(Jumpgate.alpha, 0, elapsedTimeClamped / (1000 * 0.6f));
-                    Jumpgate.Scale = MathHelper.Lerp(Jumpgate.Scale, 0.01f, elapsedTimeClamped / (1000 * 0.5f));
+                    Jumpgate.alpha = MathHelper.Lerp(Jumpgate.alpha, 0, elapsedTimeMs / (1000 * 0.6f));
+                    Jumpgate.Scale = MathHelper.Lerp(Jumpgate.Scale, 0.01f, elapsedTimeMs / (1000 * 0.5f));
                     // The State == 0 test fires the light only once per sequence, when the gate is
                     // mostly faded.
                     if (Jumpgate.alpha < 0.3f && JumpgateLight.State == 0)
@@ -203,7 +203,7 @@ namespace AvatarOrbitroid
             if (endLevelState >= 2)
             {
                 if (Jumpgate.Active == true)
-                    Jumpgate._velocity_rotation += new Vector3(elapsedTimeClamped * (1.0f / 2500000.0f), 0, elapsedTimeClamped * 0.000003f);
+                    Jumpgate._velocity_rotation += new Vector3(elapsedTimeMs * (1.0f / 2500000.0f), 0, elapsedTimeMs * 0.000003f);
 
                         JumpgateLight.RotationMatrix = Player.RotationMatrix;
 
@@ -218,15 +218,15 @@ namespace AvatarOrbitroid
                                 break;
 
                             case 2:
-                                JumpgateLight.alpha = MathHelper.Lerp(JumpgateLight.alpha, 1, elapsedTimeClamped / (1000 * 0.1f));
-                                JumpgateLight.Scale = MathHelper.Lerp(JumpgateLight.Scale, 7, elapsedTimeClamped / (1000 * 0.25f));
+                                JumpgateLight.alpha = MathHelper.Lerp(JumpgateLight.alpha, 1, elapsedTimeMs / (1000 * 0.1f));
+                                JumpgateLight.Scale = MathHelper.Lerp(JumpgateLight.Scale, 7, elapsedTimeMs / (1000 * 0.25f));
 
                                 if (JumpgateLight.Scale > 6)
                                     JumpgateLight.State++;
                                 break;
 
                             case 3:
-                                JumpgateLight.alpha = MathHelper.Lerp(JumpgateLight.alpha, 0, elapsedTimeClamped / (1000 * 0.5f));
+                                JumpgateLight.alpha = MathHelper.Lerp(JumpgateLight.alpha, 0, elapsedTimeMs / (1000 * 0.5f));
                                 break;
                         }   
             }
@@ -293,10 +293,10 @@ namespace AvatarOrbitroid
                         if (boss[levelParameters.bossIndex].active == false)
                         {
                             // Multiplier scales the kill bonus. A multiplier of 3 gives 30000 pts.
-                            int addscorekill1 = 10000 * Player.Multiplier;
-                            Player.Score += addscorekill1;
+                            int score = 10000 * Player.Multiplier;
+                            Player.Score += score;
 
-                            msg = new Message(graphicsDevice, addscorekill1.ToString() + " pts.", 3500, fontMed, new Vector2(200f, 200f), PlanetoideMantle.RotationMatrix
+                            msg = new Message(graphicsDevice, score.ToString() + " pts.", 3500, fontMed, new Vector2(200f, 200f), PlanetoideMantle.RotationMatrix
                                                                     * Matrix.CreateTranslation(PlanetoideMantle.Position));
 
                             listMessage.Add(msg);
@@ -312,7 +312,7 @@ namespace AvatarOrbitroid
                             case eGameMode.ForwardMode:
                                 // Called every frame until the incoming sequence ends. Setting
                                 // endLevelState to 1 then starts the end-of-level chain.
-                                PlayerForceIncoming(elapsedTimeClamped);
+                                PlayerForceIncoming(elapsedTimeMs);
 
                                 if (PlayerIncomingSequenceActive == false)
                                 {
@@ -341,7 +341,7 @@ namespace AvatarOrbitroid
                 {
                     BossLight.Update();
                     BossLight.RotationMatrix = Player.RotationMatrix;
-                    BossLight.Scale = MathHelper.Lerp(BossLight.Scale, 2, elapsedTimeClamped / (1000 * 0.25f));
+                    BossLight.Scale = MathHelper.Lerp(BossLight.Scale, 2, elapsedTimeMs / (1000 * 0.25f));
 
                     switch (BossLight.State)
                     {
@@ -354,14 +354,14 @@ namespace AvatarOrbitroid
                             break;
 
                         case 2:
-                            BossLight.alpha = MathHelper.Lerp(BossLight.alpha, 1, elapsedTimeClamped / (1000 * 0.1f));
+                            BossLight.alpha = MathHelper.Lerp(BossLight.alpha, 1, elapsedTimeMs / (1000 * 0.1f));
 
                             if (BossLight.Scale > 1.5f)
                                 BossLight.State++;
                             break;
 
                         case 3:
-                            BossLight.alpha = MathHelper.Lerp(BossLight.alpha, 0, elapsedTimeClamped / (1000 * 0.5f));
+                            BossLight.alpha = MathHelper.Lerp(BossLight.alpha, 0, elapsedTimeMs / (1000 * 0.5f));
                             break;
                     }
                 }
@@ -374,8 +374,8 @@ namespace AvatarOrbitroid
 
 
 
-            SkyBox_LayerA.RotationMatrix = Matrix.CreateRotationZ(SkyBoxA_rot += elapsedTimeClamped * SkyBoxA_rotVel);
-            SkyBox_LayerB.RotationMatrix = Matrix.CreateRotationZ(SkyBoxB_rot += elapsedTimeClamped * SkyBoxB_rotVel);
+            SkyBox_LayerA.RotationMatrix = Matrix.CreateRotationZ(SkyBoxA_rot += elapsedTimeMs * SkyBoxA_rotVel);
+            SkyBox_LayerB.RotationMatrix = Matrix.CreateRotationZ(SkyBoxB_rot += elapsedTimeMs * SkyBoxB_rotVel);
 
 
 
@@ -454,8 +454,8 @@ namespace AvatarOrbitroid
                     Jumpgate.State = 1;
 
                     // 0.001 per ms fades a fully opaque crosshair in about one second.
-                    mirino.model[0].alpha -= elapsedTimeClamped * 0.001f;
-                    mirino.model[1].alpha -= elapsedTimeClamped * 0.001f;
+                    mirino.model[0].alpha -= elapsedTimeMs * 0.001f;
+                    mirino.model[1].alpha -= elapsedTimeMs * 0.001f;
 
                     if (mirino.model[0].alpha <= 0.0f && mirino.model[1].alpha <= 0.0f)
                     {
@@ -487,7 +487,7 @@ namespace AvatarOrbitroid
                         {
                             // 0.0005 per ms, about two seconds from fully opaque. The fade starts
                             // only after the player drops under OrbitRay 1500.
-                            Player.alpha -= elapsedTimeClamped * 0.0005f;
+                            Player.alpha -= elapsedTimeMs * 0.0005f;
                         }
                         else
                         {
@@ -515,7 +515,7 @@ namespace AvatarOrbitroid
                     break;
 
                 case 6:
-                    bool tempSoundBackgroundFadeSatellitesStop = true;
+                    bool flocksSoundBackgroundStopped = true;
 
                     for (count = 0; count < UfosFlockEnemy.Length; count++)
                     {
@@ -524,7 +524,7 @@ namespace AvatarOrbitroid
                             // A flock that has finished fading has all its sounds stopped. One
                             // still fading holds the step open.
                             if (UfosFlockEnemy[count].SoundBackgroundFadeOff(gameTime, 0.00005f) == true)
-                                tempSoundBackgroundFadeSatellitesStop = false;
+                                flocksSoundBackgroundStopped = false;
                             else
                                 UfosFlockEnemy[count].StopAllSounds();
                         }
@@ -534,7 +534,7 @@ namespace AvatarOrbitroid
                     // Lerp amount is elapsed / 400, about 4% of the remaining volume per frame at
                     // 60 fps. A frame over 400 ms pushes the amount past 1 and the result below 0;
                     // the clamp brings it back.
-                    masterVolumeSounds = MathHelper.Lerp(masterVolumeSounds, 0.0f, elapsedTimeClamped / (400.0f));
+                    masterVolumeSounds = MathHelper.Lerp(masterVolumeSounds, 0.0f, elapsedTimeMs / (400.0f));
 
                     // Clamp the values, to make sure they are in range
                     masterVolumeSounds = MathHelper.Clamp(masterVolumeSounds, 0.0f, 1.0f);
@@ -547,7 +547,7 @@ namespace AvatarOrbitroid
                     // only when the screen fade, every flock's background sound, the sound
                     // category and the music have all finished.
                     if (ScreenManager.fadeInOutOverall.End() == true &&
-                        tempSoundBackgroundFadeSatellitesStop == true &&
+                        flocksSoundBackgroundStopped == true &&
                             System.Math.Round(masterVolumeSounds, 2) == 0 &&
                                 ScreenManager.music.Stopped() == true)
                     {
@@ -647,7 +647,7 @@ namespace AvatarOrbitroid
                     }
                     else
                     {
-                        masterVolumeSounds = MathHelper.Lerp(masterVolumeSounds, 0.0f, elapsedTimeClamped / (400.0f));
+                        masterVolumeSounds = MathHelper.Lerp(masterVolumeSounds, 0.0f, elapsedTimeMs / (400.0f));
 
                         // Clamp the values, to make sure they are in range
                         masterVolumeSounds = MathHelper.Clamp(masterVolumeSounds, 0.0f, 1.0f);
@@ -696,7 +696,7 @@ namespace AvatarOrbitroid
         /// </summary>
         public void UpdateCombo(GameTime gameTime)
         {
-            float elapsedTimeClamped = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
+            float elapsedTimeMs = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
 
             switch (comboState)
@@ -739,7 +739,7 @@ namespace AvatarOrbitroid
 
                         case 1:
                             // 0.003 per ms fades the player from 1 to 0 in about 333 ms.
-                            Player.alpha -= elapsedTimeClamped * 0.003f;
+                            Player.alpha -= elapsedTimeMs * 0.003f;
 
                             if (Player.alpha <= 0)
                             {
@@ -763,15 +763,15 @@ namespace AvatarOrbitroid
                             // can pass. Balls fade in over about 1 s and grow from 0.1 to 1 in
                             // about 180 ms.
                             if (Player.alpha < 1)
-                                Player.alpha += elapsedTimeClamped * 0.003f;
+                                Player.alpha += elapsedTimeMs * 0.003f;
                             else Player.alpha = 1.0f;
 
                             if (JetboyHugeBalls.alpha < 1)
-                                JetboyHugeBalls.alpha += 0.001f * elapsedTimeClamped;
+                                JetboyHugeBalls.alpha += 0.001f * elapsedTimeMs;
                             else JetboyHugeBalls.alpha = 1;
 
                             if (JetboyHugeBalls.Scale < 1)
-                                JetboyHugeBalls.Scale += 0.005f * elapsedTimeClamped;
+                                JetboyHugeBalls.Scale += 0.005f * elapsedTimeMs;
                             else JetboyHugeBalls.Scale = 1;
 
                             // Also waits for the light flash to finish.
@@ -800,8 +800,8 @@ namespace AvatarOrbitroid
                             break;
 
                         case 1:
-                            JetboyHugeLight.Scale += (elapsedTimeClamped) * 0.004f;
-                            if (JetboyHugeLight.alpha < 1) JetboyHugeLight.alpha += elapsedTimeClamped * 0.003f;
+                            JetboyHugeLight.Scale += (elapsedTimeMs) * 0.004f;
+                            if (JetboyHugeLight.alpha < 1) JetboyHugeLight.alpha += elapsedTimeMs * 0.003f;
                             else
                             {
                                 JetboyHugeLight.alpha = 1.0f;
@@ -811,7 +811,7 @@ namespace AvatarOrbitroid
 
                         case 2:
                             if (JetboyHugeLight.alpha > 0)
-                                JetboyHugeLight.alpha -= elapsedTimeClamped * 0.001f;
+                                JetboyHugeLight.alpha -= elapsedTimeMs * 0.001f;
                             else
                             {
                                 JetboyHugeLight.alpha = 0;
@@ -838,7 +838,7 @@ namespace AvatarOrbitroid
                             break;
 
                         case 1:
-                            Player.alpha -= elapsedTimeClamped * 0.003f;
+                            Player.alpha -= elapsedTimeMs * 0.003f;
 
                             if (Player.alpha <= 0)
                             {
@@ -854,17 +854,17 @@ namespace AvatarOrbitroid
 
                         case 3:
                             if (Player.alpha < 1)
-                                Player.alpha += elapsedTimeClamped * 0.003f;
+                                Player.alpha += elapsedTimeMs * 0.003f;
                             else Player.alpha = 1.0f;
 
                             if (JetboyHugeBalls.alpha > 0)
-                                JetboyHugeBalls.alpha -= 0.001f * elapsedTimeClamped;
+                                JetboyHugeBalls.alpha -= 0.001f * elapsedTimeMs;
                             else JetboyHugeBalls.alpha = 0;
 
                             // Scale is not pinned here, and the step's completion doesn't wait on
                             // it.
                             if (JetboyHugeBalls.Scale > 0.1f)
-                                JetboyHugeBalls.Scale -= 0.0005f * elapsedTimeClamped;
+                                JetboyHugeBalls.Scale -= 0.0005f * elapsedTimeMs;
 
                             // Balls alpha is pinned to exactly 0 above, which this check and
                             // Unload both require.
@@ -888,8 +888,8 @@ namespace AvatarOrbitroid
                             break;
 
                         case 1:
-                            JetboyHugeLight.Scale += (elapsedTimeClamped) * 0.004f;
-                            if (JetboyHugeLight.alpha < 1) JetboyHugeLight.alpha += elapsedTimeClamped * 0.003f;
+                            JetboyHugeLight.Scale += (elapsedTimeMs) * 0.004f;
+                            if (JetboyHugeLight.alpha < 1) JetboyHugeLight.alpha += elapsedTimeMs * 0.003f;
                             else
                             {
                                 JetboyHugeLight.alpha = 1.0f;
@@ -899,7 +899,7 @@ namespace AvatarOrbitroid
 
                         case 2:
                             if (JetboyHugeLight.alpha > 0)
-                                JetboyHugeLight.alpha -= elapsedTimeClamped * 0.001f;
+                                JetboyHugeLight.alpha -= elapsedTimeMs * 0.001f;
                             else
                             {
                                 JetboyHugeLight.alpha = 0;

@@ -214,8 +214,8 @@ namespace AvatarOrbitroid
 		public void UpdatePlanetoide(GameTime gameTime)
 		{
 			float delta_ms = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-			ModelMeshCollection myCollection = Planetoide.GetModel().Meshes;
-			for (int planMeshInd = 0; planMeshInd < myCollection.Count; planMeshInd++)
+			ModelMeshCollection planetoideMeshes = Planetoide.GetModel().Meshes;
+			for (int planMeshInd = 0; planMeshInd < planetoideMeshes.Count; planMeshInd++)
 			{
 				if (Planetoide.Meshes[planMeshInd].Visible && !Planetoide.Meshes[planMeshInd].Active)
 				{
@@ -335,7 +335,7 @@ namespace AvatarOrbitroid
 						// Planetoid scale and mesh alpha follow it, so they vanish together.
 						PlanetoideMantle.alpha -= (delta_ms * 0.0001f);
 						Planetoide.Scale = PlanetoideMantle.Scale;
-						for (int planMeshInd = 0; planMeshInd < myCollection.Count; planMeshInd++)
+						for (int planMeshInd = 0; planMeshInd < planetoideMeshes.Count; planMeshInd++)
 						{
 							Planetoide.Meshes[planMeshInd].Alpha = PlanetoideMantle.alpha;
 						}

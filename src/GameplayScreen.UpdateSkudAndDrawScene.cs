@@ -38,17 +38,17 @@ namespace AvatarOrbitroid
                     case 0:
                         // Stays true only if no mesh is visible. The first visible mesh found
                         // stops the scan.
-                        bool count_cell_meshes = true;
+                        bool noCellMeshVisible = true;
 
                         for (int i = 0; i < Skud.GetModel().Meshes.Count; i++)
                         {
                             if (Skud.GetMeshVisible(i) == true)
                             {
-                                count_cell_meshes = false; break;
+                                noCellMeshVisible = false; break;
                             }
                         }
 
-                        if (count_cell_meshes == false)
+                        if (noCellMeshVisible == false)
                         {
                             for (int i = 0; i < Skud.GetModel().Meshes.Count; i++)
                             {

@@ -235,13 +235,13 @@ namespace AvatarOrbitroid
                 if( comboState == eComboState.Ready && endLevelState == 0 ) {
                    
                     // draw area invite to combo
-                    double ballistNotifyToMilliseconds = 1000;
+                    double blinkTimeMillis = 1000;
                     comboReadyButtonBlinkTimer -= gameTime.ElapsedGameTime;
-                    double blinkMillis = ballistNotifyToMilliseconds / 3;
+                    double blinkMillis = blinkTimeMillis / 3;
 
                     // The button shows while the timer is between one third of the 1000 ms blink
                     // period and the full period.
-                    if ( comboReadyButtonBlinkTimer.TotalMilliseconds > blinkMillis && comboReadyButtonBlinkTimer.TotalMilliseconds < ballistNotifyToMilliseconds ) {
+                    if ( comboReadyButtonBlinkTimer.TotalMilliseconds > blinkMillis && comboReadyButtonBlinkTimer.TotalMilliseconds < blinkTimeMillis ) {
                         float py;
                         // Without the HUD, the prompt moves up to the top border. Otherwise it
                         // sits 85 units lower to clear the score lines.
@@ -255,7 +255,7 @@ namespace AvatarOrbitroid
                     
                     }
                     if ( comboReadyButtonBlinkTimer.TotalMilliseconds <= 0 )
-                        comboReadyButtonBlinkTimer = TimeSpan.FromMilliseconds( ballistNotifyToMilliseconds );
+                        comboReadyButtonBlinkTimer = TimeSpan.FromMilliseconds( blinkTimeMillis );
                 }
             } 
             spriteBatch.End();

@@ -46,7 +46,7 @@ namespace AvatarOrbitroid
         /// Distance below which the collision alert is raised; it is a double, so comparisons
         /// against float distances promote to double.
         /// </summary>
-        const double playerCollisionAlertMinDinstance = 1000;
+        const double playerCollisionAlertMinDistance = 1000;
 
         /// <summary>
         /// Pauses are in milliseconds: 6000 ms is a 6 second hold at level end, 5000 ms a 5 second
@@ -77,7 +77,7 @@ namespace AvatarOrbitroid
         const int	PlayerBonusTimeForExtraTime		= 5;
         /// <summary>
         /// Distance under which a mine kills the player; it is smaller than
-        /// playerCollisionAlertMinDinstance (1000), so the alert always shows before the lethal
+        /// playerCollisionAlertMinDistance (1000), so the alert always shows before the lethal
         /// range is reached.
         /// </summary>
         const float PlayerMinDistanceMinaToDie		= 900;
@@ -542,7 +542,7 @@ namespace AvatarOrbitroid
 
         #endregion
 
-        #region Eleemts for objhect sampling
+        #region Elements for object sampling
 
         List<BaseModel> listModel = new List<BaseModel>();
 
